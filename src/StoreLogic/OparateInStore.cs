@@ -370,6 +370,20 @@ namespace StoreLogic
             arg_table.Columns.Add("InStoreno", System.Type.GetType("System.String"));
             arg_table.Columns.Add("ProductionPlan", System.Type.GetType("System.String"));
             arg_table.Columns.Add("ProductNo", System.Type.GetType("System.String"));
+            arg_table.Columns.Add("StoreProgram_ChangeLogid", System.Type.GetType("System.Int64"));
+            arg_table.Columns.Add("Adddate", System.Type.GetType("System.String"));
+            arg_table.Columns.Add("Addby", System.Type.GetType("System.String"));
+            arg_table.Columns.Add("Orderno", System.Type.GetType("System.String"));
+            arg_table.Columns.Add("Intype", System.Type.GetType("System.String"));
+            arg_table.Columns.Add("TotalWeight", System.Type.GetType("System.Decimal"));
+            arg_table.Columns.Add("TotalCube", System.Type.GetType("System.Decimal"));
+            arg_table.Columns.Add("Res", System.Type.GetType("System.Decimal"));
+            arg_table.Columns.Add("Status", System.Type.GetType("System.String"));
+            arg_table.Columns.Add("Printqty", System.Type.GetType("System.Decimal"));
+            arg_table.Columns.Add("Moved", System.Type.GetType("System.Decimal"));
+            arg_table.Columns.Add("Advance", System.Type.GetType("System.Decimal"));
+            arg_table.Columns.Add("affirm", System.Type.GetType("System.String"));
+            arg_table.Columns.Add("MinusPercent", System.Type.GetType("System.Decimal"));
 
         }
 
