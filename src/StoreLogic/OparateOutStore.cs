@@ -377,6 +377,7 @@ namespace StoreLogic
             arg_table.Columns.Add("UNIT", Type.GetType("System.String"));
             arg_table.Columns.Add("SPEC", Type.GetType("System.String"));
             arg_table.Columns.Add("PAYMENT", Type.GetType("System.String"));
+            arg_table.Columns.Add("EDTIME", Type.GetType("System.String"));
         }
         /// <summary>
         /// 初始化费用表
@@ -716,10 +717,10 @@ namespace StoreLogic
             string arg_stockflag = BaseOp.GetSysparaValue("487E99CAEE0F49E39C1E1B45A86C424F");
             DataTable tempt = null;
             StringBuilder builser = new StringBuilder();
-            builser.Append(" select STORE_ID, BILLNO, BILLDATE, WHS_ID, expecdate, DELIVERYADDR,  finaldate, stype,  inType, closed ,cs_id ,ORDERNO,SUBNO,CARRIER_ID,CARRIER,CONTAINERNO ,SWITCHID, weight, QTY_PIECE , package ,sourceno  ,mblno ,carriageno ,remark,approve,dayagefee ,operatortype from T_OM_STORE where  ");
+            builser.Append(" select STORE_ID, BILLNO, BILLDATE, WHS_ID, expecdate, DELIVERYADDR,  finaldate, stype,  inType, closed ,cs_id ,ORDERNO,SUBNO,CARRIER_ID,CARRIER,CONTAINERNO ,SWITCHID, weight, QTY_PIECE , package ,sourceno  ,mblno ,carriageno ,remark,approve,dayagefee ,operatortype from T_OM_STORE where 1=1 ");
             if (arg_stockflag == "Y")
             {
-                builser.Append(" CS_ID=");
+                builser.Append(" and CS_ID=");
                 builser.Append(arg_csid);
             }
             builser.Append("   and WHS_ID=(select WHS_ID from t_bi_whs where WHSNAME='");
@@ -748,9 +749,9 @@ namespace StoreLogic
             builser.Append(" order by store_id");
 
             tempt = BaseOp.ReturnDataTable(builser.ToString());
-            tempt.Columns.Add("ADDWHFEE", Type.GetType("System.Decimal"), "DEFAULT 0.00");
-            tempt.Columns.Add("ISEXIST", Type.GetType("System.Decimal"), "DEFAULT 0.00");
-            tempt.Columns.Add("CHOOSE", Type.GetType("System.Decimal"), "DEFAULT 0.00");
+            tempt.Columns.Add("ADDWHFEE", Type.GetType("System.Decimal"));
+            tempt.Columns.Add("ISEXIST", Type.GetType("System.Decimal"));
+            tempt.Columns.Add("CHOOSE", Type.GetType("System.Decimal"));
 
             return tempt;
         }
@@ -1149,11 +1150,11 @@ namespace StoreLogic
         {
             DataTable ds = null;
             string arg_itemno = arg_row["ITEMNO"].ToString();
-            string arg_value = " select boardqty,traceqty,p_qty,f_qty,b_qty from t_se_storedetail where itemno=" + arg_itemno;
+            string arg_value = " select boardqty,traceqty,p_qty,f_qty,b_qty,TRAYQTY,CS_ID from t_se_storedetail where itemno=" + arg_itemno;
             ds = BaseOp.ReturnDataTable(arg_value);
-            ds.Columns.Add("ADDWHFEE", Type.GetType("System.Decimal"), "DEFAULT 0.00");
-            ds.Columns.Add("ISEXIST", Type.GetType("System.Decimal"), "DEFAULT 0.00");
-            ds.Columns.Add("CHOOSE", Type.GetType("System.Decimal"), "DEFAULT 0.00");
+            ds.Columns.Add("ADDWHFEE", Type.GetType("System.Decimal"));
+            ds.Columns.Add("ISEXIST", Type.GetType("System.Decimal"));
+            ds.Columns.Add("CHOOSE", Type.GetType("System.Decimal"));
             if (ds.Rows.Count > 0)
             {
                 decimal qty = ds.Rows[0]["BOARDQTY"] == System.DBNull.Value ? 0 : Convert.ToDecimal(ds.Rows[0]["BOARDQTY"]);
