@@ -893,7 +893,7 @@ namespace StoreLogic
         /// </summary>
         public DataTable SelectCsPdList(string arg_where)
         {
-            string vsql = "SELECT Cs.*,PDType.PDTypeID,PDType.PDNO,PDType.BarCode1 ,PDType.BarCode2, PDType.Percent,PDType.PDName,PDType.Qty*PDType.Percent AS Qty,PDType.CUBE,PDType.GrossWeight,PDType.SpareResort,0 AS StoreID ,0 AS Stillqty ,0 AS StoreProgram_ChangeLogID,0 AS Totalqty,'' as Barcode  FROM ( SELECT Cs.CSID,'' as CSNo, '' as CSName  from PDType WHERE VIEWID=232 AND Allotpercent >0" + arg_where + " group by Cs.CsID ) AS Cs JOIN  PDType ON Cs.CsID=PDType.CsID WHERE PDType.VIEWID=232 AND PDType.Allotpercent >0 ";
+            string vsql = "SELECT Cs.*,PDType.PDTypeID,PDType.PDNO,PDType.BarCode1 ,PDType.BarCode2, PDType.Percent,PDType.PDName,PDType.Qty*PDType.Percent AS Qty,PDType.CUBE,PDType.GrossWeight,PDType.SpareResort,0 AS StoreID ,0 AS Stillqty ,0 AS StoreProgram_ChangeLogID,0 AS Totalqty,'' as Barcode  FROM ( SELECT Cs.CSID,'' as CSNo, '' as CSName  from PDType Cs WHERE VIEWID=232 AND Allotpercent >0" + arg_where + " group by Cs.CsID ) AS Cs JOIN  PDType ON Cs.CsID=PDType.CsID WHERE PDType.VIEWID=232 AND PDType.Allotpercent >0 ";
             return BaseOp.ReturnDataTable(vsql);
 
         }

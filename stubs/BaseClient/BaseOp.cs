@@ -24,6 +24,9 @@ namespace BaseClient
         private static readonly Dictionary<string, object> saveValues = new Dictionary<string, object>();
         private static int placeholder;
 
+        [ThreadStatic]
+        internal static SqliteConnection Current;
+
         static BaseOp()
         {
             SqlServerStandIn.RegisterFunctions();
@@ -90,6 +93,7 @@ namespace BaseClient
             using (var con = new SqliteConnection(ConnectionString))
             {
                 con.Open();
+                Current = con;
                 SqliteTransaction tr = transaction ? con.BeginTransaction() : null;
                 try
                 {

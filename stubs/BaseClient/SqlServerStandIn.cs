@@ -400,7 +400,12 @@ namespace BaseClient
             public override object Invoke(object[] args)
             {
                 decimal qty = Convert.ToDecimal(args[1] is DBNull ? 0 : args[1]);
-                var perCarton = BaseOp.Scalar("SELECT Qty FROM PDType WHERE PDTypeID=@p0", args[0]);
+                object perCarton;
+                using (var cmd = new SqliteCommand("SELECT Qty FROM PDType WHERE PDTypeID=@p0", BaseOp.Current))
+                {
+                    cmd.Parameters.AddWithValue("@p0", args[0]);
+                    perCarton = cmd.ExecuteScalar();
+                }
                 decimal unit = perCarton == null || perCarton is DBNull ? 0 : Convert.ToDecimal(perCarton);
                 if (unit <= 0) return Convert.ToInt64(args[2]) == 1 ? 0 : qty;
                 return Convert.ToInt64(args[2]) == 1 ? Math.Floor(qty / unit) : qty % unit;
