@@ -48,3 +48,20 @@ CREATE VIEW V_PRINTSTORE AS SELECT s.*, d.STOREDET_ID, d.ITEMNO, d.SKUNAME, d.BA
 CREATE VIEW V_Export_t_om_Store AS SELECT * FROM T_Om_StoreDetail;
 CREATE VIEW V_Export_T_OM_OUTSTORE AS SELECT * FROM T_OM_OUTSTOREDETAIL;
 CREATE VIEW V_T_OM_HISWHSDAYHFEE AS SELECT * FROM T_OM_HISWHSDAYHFEE;
+-- Stock lists (OparateStorage) and fee auditing (OparateFeeAuditing)
+CREATE TABLE View_StorageBill (Userid bigint, Orgid bigint, Deptid bigint, CarrierCode nvarchar(200), StationCode nvarchar(200), StorageType nvarchar(200), ShipName nvarchar(200), VoyNo nvarchar(200), [Status] nvarchar(200), Svdate datetime, Adate datetime, QTY decimal(18,2), TEU decimal(18,2));
+CREATE TABLE HOUTRACK (Trackid nvarchar(200), [Weight] decimal(18,2), [Vol] decimal(18,2));
+CREATE TABLE SYUSERCS (Userid bigint, CarrierID nvarchar(200));
+CREATE TABLE SYUSERSTATION (Userid bigint, Station nvarchar(200));
+CREATE TABLE SYUSERSTORETYPE (Userid bigint, Storetype nvarchar(200));
+CREATE TABLE SYUSERPORT (Userid bigint, Port nvarchar(200));
+CREATE TABLE SYUSERCM (Userid bigint, Cmcode nvarchar(200));
+CREATE TABLE ReceivableManageBill (ID bigint, BllNo nvarchar(200), TrackID nvarchar(200), ShipName nvarchar(200), VoyNo nvarchar(200), CarrierID nvarchar(200), Storetype nvarchar(200), Userid bigint, Orgid bigint, Deptid bigint, Bllflag nvarchar(200), Bchflag nvarchar(200), VoidFlag nvarchar(200), Chkflag nvarchar(200), [No] nvarchar(200), Exrate decimal(18,2), RecAmount decimal(18,2), ApproveHgh nvarchar(200), CostName nvarchar(200), Amount decimal(18,2), RCardCode nvarchar(200));
+CREATE TABLE PayableManageBill (ID bigint, BllNo nvarchar(200), TrackID nvarchar(200), ShipName nvarchar(200), VoyNo nvarchar(200), CarrierID nvarchar(200), Storetype nvarchar(200), Userid bigint, Orgid bigint, Deptid bigint, Bllflag nvarchar(200), Bchflag nvarchar(200), VoidFlag nvarchar(200), Chkflag nvarchar(200), [No] nvarchar(200), Exrate decimal(18,2), PayAmount decimal(18,2), ApproveHgh nvarchar(200), CostName nvarchar(200), Amount decimal(18,2), RCardCode nvarchar(200));
+CREATE TABLE ReceivableManageBillAP (ID bigint, BxID bigint, BllNo nvarchar(200), BllType nvarchar(200), [Describe] nvarchar(200), Amount decimal(18,2), [Name] nvarchar(200), ActDate datetime, Approve nvarchar(200), ActMan nvarchar(200));
+CREATE TABLE GTMAIN (TrackID nvarchar(200), UPort nvarchar(200), DPort nvarchar(200));
+CREATE TABLE ChkSheet (BllType nvarchar(200), TableID bigint);
+CREATE TABLE AgtVRImage (TableID bigint, CredenceType nvarchar(200), [Status] nvarchar(200), Note nvarchar(200), SubTime nvarchar(200));
+-- Fees (OparateFee): the retail fee lines and the customers' fee standards that the application server reads
+CREATE TABLE zt_retailfee (CStoreDetailNo bigint, CDiscountAmt decimal(18,2), CMemberID nvarchar(200), CPlaygTypeSign nvarchar(200), CContactsName nvarchar(200), CCreatTime datetime, CFeesDetailNo bigint, CSouceModel bigint, CCarID nvarchar(200), CCarAccountID bigint, CCarPrice decimal(18,2), CTotalPrice decimal(18,2), CFactAmt decimal(18,2), CPrice decimal(18,2), CCarIDFree decimal(18,2), CRealAmt decimal(18,2), CQuan decimal(18,2), CFeesNameNo nvarchar(200), CAccPrice nvarchar(200), CPID nvarchar(200), CAccIDFree nvarchar(200), CPreFees nvarchar(200), CDifferPrice nvarchar(200), CAccID nvarchar(200), CContactsNo nvarchar(200), CIsDefault nvarchar(200), CSource nvarchar(200), CToken nvarchar(200), CBilling nvarchar(200));
+CREATE TABLE zt_feestandard (CsID bigint, FeeType nvarchar(200), CFeesNameNo nvarchar(200), CFactAmt decimal(18,2), CCarPrice decimal(18,2), CAccPrice nvarchar(200), CTotalPrice decimal(18,2), CCarIDFree decimal(18,2), CAccIDFree nvarchar(200), CPreFees nvarchar(200), CPID nvarchar(200), CBilling nvarchar(200), CDifferPrice nvarchar(200));

@@ -90,7 +90,7 @@ namespace JobLogic
             with1.Append(" 0 Approved,0 NotApproved,0 isApproved,0 No,'' tabname from PayableManageBill H  ");
             with1.Append(" inner join PayableManageBill AM on H.BllNo=AM.BllNo ");
             with1.Append(" where 1=1 " + CreateWhere("") + " and H.Bllflag='1' and H.Bchflag<>'3' and H.VoidFlag='{0}' ");
-            DataSet tmpds = BaseClient.BaseOp.ReturnDataSet(with1.ToString());
+            DataSet tmpds = BaseClient.BaseOp.ReturnDataSet(with1.ToString().Replace("{0}", "0"));
             return tmpds;
         }
         #endregion
@@ -126,7 +126,7 @@ namespace JobLogic
                     break;
             }
             DataSet tmpds = new DataSet();
-            tmpds = BaseClient.BaseOp.ReturnDataSet(with.ToString());
+            tmpds = BaseClient.BaseOp.ReturnDataSet(with.ToString().Replace("{0}", "0"));
             return tmpds;
         }
         #endregion
