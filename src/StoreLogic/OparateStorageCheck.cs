@@ -16,7 +16,7 @@ namespace StoreLogic
             vsbsql.Append(@"SELECT WhsCheck_Mid FROM Sd_WhsCheck_M WHERE Billtype='3' and IfMonth='1' and Status in('0','1') 
             and '");
             vsbsql.Append(EscapeSql(Arg_billno));
-            vsbsql.Append("'=CONVERT(char(4),year(WhsCheckDate),112)+convert(char(2),month(WhsCheckDate)+100)");
+            vsbsql.Append("'=CONVERT(char(4),year(WhsCheckDate),112)+substring(convert(char(3),month(WhsCheckDate)+100),2,2)");
             return int.Parse(BaseOp.ReturnValu(vsbsql.ToString()));
         }
 
@@ -94,15 +94,15 @@ namespace StoreLogic
                 case "All":
                     break;
                 case "MyDept":
-                    vsbWhere.Append(" and Deptgid in ");
+                    vsbWhere.Append(" and Deptgid = ");
                     vsbWhere.Append(BaseOp.Deptid);
                     break;
                 case "MyOrg":
-                    vsbWhere.Append(" and Orggid in ");
+                    vsbWhere.Append(" and Orggid = ");
                     vsbWhere.Append(BaseOp.Orgid);
                     break;
                 case "Self":
-                    vsbWhere.Append(" and Operatesid in ");
+                    vsbWhere.Append(" and Operatesid = ");
                     vsbWhere.Append(BaseOp.Userid);
                     break;
 

@@ -38,9 +38,9 @@ namespace StoreLogic
         public int Approve(Int64 arg_ID, string arg_approve)
         {
             StringBuilder strSql = new StringBuilder(@"update TD_WAREHOUSE_MOVEM 
-                            set Flag_approve=");
+                            set Flag_approve='");
             strSql.Append(arg_approve);
-            strSql.Append(@" where WHSMove_Mid=");
+            strSql.Append(@"' where WHSMove_Mid=");
             strSql.Append(arg_ID);
 
             return BaseOp.ExcStr(strSql.ToString());

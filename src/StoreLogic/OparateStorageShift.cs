@@ -50,6 +50,7 @@ namespace StoreLogic
             DataRow row = Ds.Tables[0].NewRow();
             f_mid =BaseClient.BaseOp.GetTableId("whsShift_M");
             row["MID"] = f_mid;
+            row["whsShift_Mid"] = f_mid;
             row["whsShift_State"] = "制单";
             row["Orgid"] = BaseClient.BaseOp.Orgid;
             row["Dept"] = BaseClient.BaseOp.Dept;
@@ -224,9 +225,9 @@ namespace StoreLogic
                 {
                    f_Mid = BaseClient.BaseOp.GetTableId("whsShift_I");
                    f_Row = Arg_Table.NewRow();
+                   SetItem(thisRow, f_Row);
                    f_Row["whsShift_Mid"] = arg_whsShift_Mid;
                    f_Row["whsShift_Iid"] = f_Mid;
-                   SetItem(thisRow, f_Row);
                    Arg_Table.Rows.Add(f_Row);
                 }          
             }

@@ -18,15 +18,15 @@ namespace StoreLogic
                 case "All":
                     break;
                 case "MyDept":
-                    vsbWhere.Append(" and Deptgid in ");
+                    vsbWhere.Append(" and Deptgid = ");
                     vsbWhere.Append(BaseOp.Deptid);
                     break;
                 case "MyOrg":
-                    vsbWhere.Append(" and Orggid in ");
+                    vsbWhere.Append(" and Orggid = ");
                     vsbWhere.Append(BaseOp.Orgid);
                     break;
                 case "Self":
-                    vsbWhere.Append(" and Operatesid in ");
+                    vsbWhere.Append(" and Operatesid = ");
                     vsbWhere.Append(BaseOp.Userid);
                     break;
                 default:
@@ -229,7 +229,7 @@ namespace StoreLogic
                         + " and ifpay in('1') and category in('1','0') " + Arg_where;
                 }
             }
-            return BaseOp.ReturnDataTable(sqlStr);
+            return BaseOp.ReturnDataTable("Select * From Sd_In_Out_Related Bill Where 1=1 " + sqlStr);
         }
         /// <summary>
         /// 库存日数费用
@@ -259,7 +259,7 @@ namespace StoreLogic
                         AND Sd_Contract_Stmd.HtGid = Sd_Whs.CtrGid
                         LEFT JOIN (Select 0 as chtype,status as contractstatus,Daysave,PdGid from VW_Sd_Guaranteeitem where Status in('1')) INv on INv.PdGid=Bill.PdGid and INv.chtype=0   
                         LEFT JOIN Sd_Customer_grade ON Sd_Customer_grade.CustomerGid = Sd_Whs.CusGid
-                        where Bill.inbilldate <= @bdate and Bill.ifapproved in('1','2') and SAP_inbillno is not null  and Bill.status = '0'
+                        where Bill.inbilldate <= getdate() and Bill.ifapproved in('1','2') and SAP_inbillno is not null  and Bill.status = '0'
                         and Bill.pdstat in('0') and Bill.CusGid is not null and Bill.amountcal=0 and Bill.Inouttypeno in ('201','202','101','102')
                         and Bill.whscode not in('01')  
                         and Bill.instoretypes = 1
@@ -286,7 +286,7 @@ namespace StoreLogic
                         AND Sd_Contract_Stmd.HtGid = Sd_Whs.CtrGid
                         LEFT JOIN (Select 0 as chtype,status as contractstatus,Daysave,PdGid from VW_Sd_Guaranteeitem where Status in('1')) INv on INv.PdGid=Bill.PdGid and INv.chtype=0   
                         LEFT JOIN Sd_Customer_grade ON Sd_Customer_grade.CustomerGid = Sd_Whs.CusGid
-                        where Bill.inbilldate <= @bdate and Bill.ifapproved in('1','2') and SAP_inbillno is not null  and Bill.status = '0'
+                        where Bill.inbilldate <= getdate() and Bill.ifapproved in('1','2') and SAP_inbillno is not null  and Bill.status = '0'
                         and Bill.pdstat in('0') and Bill.CusGid is not null and Bill.amountcal=0 and Bill.Inouttypeno in ('201','202','101','102')
                         and Bill.whscode not in('01') and Bill.instoretypes = 1
                         " + Arg_where
@@ -305,7 +305,7 @@ namespace StoreLogic
             //传入参数：客户编码、开始统计日期、结束统计日期
             string ExcStr = "exec Sd_Serv_Org_Fee_hp '" + EscapeSql(arc_csno) + "' ,'" + EscapeSql(arg_bgdate) + "' ,'"
                 + EscapeSql(arg_eddate) + "',1,'" + BaseOp.Orgid.ToString() + "','" + BaseOp.Username
-                + "',1,'" + BaseOp.Userid.ToString();
+                + "',1,'" + BaseOp.Userid.ToString() + "'";
             BaseOp.ExcStr(ExcStr);
         }
         #endregion

@@ -67,9 +67,20 @@ namespace BaseClient
                     j = sql.IndexOf(c == '[' ? ']' : '"', i + 1);
                     j = j < 0 ? n : j + 1;
                 }
+                else if (char.IsDigit(c))
+                {
+                    // T-SQL reads "1order" as a number and a keyword
+                    while (j < n && (char.IsDigit(sql[j]) || sql[j] == '.' && j + 1 < n && char.IsDigit(sql[j + 1]))) j++;
+                    if (j < n && WordChar(sql[j]))
+                    {
+                        toks.Add(sql.Substring(i, j - i) + " ");
+                        i = j;
+                        continue;
+                    }
+                }
                 else if (WordChar(c))
                 {
-                    while (j < n && (WordChar(sql[j]) || sql[j] == '.' && char.IsDigit(c) && j + 1 < n && char.IsDigit(sql[j + 1]))) j++;
+                    while (j < n && WordChar(sql[j])) j++;
                 }
                 else if ("<>!|".IndexOf(c) >= 0 && j < n && "=>|".IndexOf(sql[j]) >= 0)
                 {
