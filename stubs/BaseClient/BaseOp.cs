@@ -228,6 +228,7 @@ namespace BaseClient
         /// <summary>Stand-in for the report printer: writes the data as XML to DefaultDir\report.xml.</summary>
         public static void Print(DataSet data, string report, string a, string b)
         {
+            Directory.CreateDirectory(PublicClass.GetDefaultDir());
             data.WriteXml(Path.Combine(PublicClass.GetDefaultDir(), report + ".xml"));
         }
     }
