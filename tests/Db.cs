@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.IO;
+using System.Windows.Forms;
 using BaseClient;
 using Xunit;
 
@@ -47,6 +48,22 @@ namespace Tests
         protected static string Value(string sql)
         {
             return BaseOp.ReturnValu(sql);
+        }
+
+        /// <summary>Answers every dialog that the job shows, as its user would; the timer's Tag counts the answers.</summary>
+        protected static Timer AnswerDialogs(DialogResult answer)
+        {
+            var timer = new Timer { Interval = 200, Tag = 0 };
+            timer.Tick += (sender, e) =>
+            {
+                foreach (Form dialog in new System.Collections.ArrayList(Application.OpenForms))
+                {
+                    dialog.DialogResult = answer;
+                    timer.Tag = (int)timer.Tag + 1;
+                }
+            };
+            timer.Start();
+            return timer;
         }
 
         /// <summary>A table with one row, as the permission tables of a user who has some.</summary>

@@ -297,22 +297,13 @@ namespace Tests
         public void ExportWritesTheBillIntoTheTemplateAndAsksToOpenIt()
         {
             long id = Convert.ToInt64(SavedBill("IN-XLS").Tables[0].Rows[0]["storeid"]);
-            string asked = null;
-            var answer = new Timer { Interval = 200 };
-            answer.Tick += (sender, e) =>
-            {
-                foreach (Form dialog in new System.Collections.ArrayList(Application.OpenForms))
-                {
-                    asked = dialog.Text;
-                    dialog.DialogResult = DialogResult.No;
-                }
-            };
-            answer.Start();
+            Timer answer = AnswerDialogs(DialogResult.No);
 
             store.Export(id, 1, "1;2", "bill");
             answer.Stop();
 
-            Assert.NotNull(asked);
+            Assert.NotEqual(0, answer.Tag);
+
             string file = Path.Combine(PublicClass.GetDefaultDir(), "Export", "bill.zip");
             using (var book = new NPOI.HSSF.UserModel.HSSFWorkbook(File.OpenRead(file)))
                 Assert.Equal("IN-XLS", book.GetSheet("Head").GetRow(1).GetCell(book.GetSheet("Head").GetRow(0).Cells.FindIndex(c => c.StringCellValue == "billno")).StringCellValue);

@@ -274,16 +274,12 @@ namespace Tests
         public void ExportWritesTheBillIntoTheTemplateAndAsksToOpenIt()
         {
             long id = Id(SavedBill("OUT-XLS"));
-            var answer = new Timer { Interval = 200 };
-            answer.Tick += (sender, e) =>
-            {
-                foreach (Form dialog in new System.Collections.ArrayList(Application.OpenForms))
-                    dialog.DialogResult = DialogResult.No;
-            };
-            answer.Start();
+            Timer answer = AnswerDialogs(DialogResult.No);
 
             store.Export(id, 1, "T_OM_STORE;T_OM_STOREDETAIL", "outbill");
             answer.Stop();
+
+            Assert.NotEqual(0, answer.Tag);
 
             using (var book = new NPOI.HSSF.UserModel.HSSFWorkbook(File.OpenRead(Path.Combine(PublicClass.GetDefaultDir(), "outbill.xls"))))
                 Assert.Equal(1, book.GetSheet("Detail").LastRowNum);

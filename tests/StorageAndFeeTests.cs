@@ -60,7 +60,12 @@ namespace Tests
             Exec("INSERT INTO ReceivableManageBill (ID, BllNo, TrackID, Bllflag, Bchflag, VoidFlag, RecAmount) VALUES (21, 'B21', 'R1', '1', '1', '0', 10)");
             Exec("INSERT INTO ReceivableManageBill (ID, BllNo, TrackID, Bllflag, Bchflag, VoidFlag, RecAmount) VALUES (22, 'B22', 'R1', '1', '1', '1', 99)");
             Exec("INSERT INTO PayableManageBill (ID, BllNo, TrackID, Bllflag, Bchflag, VoidFlag, PayAmount) VALUES (23, 'P23', 'R1', '1', '1', '0', 4)");
+            Exec("INSERT INTO ReceivableManageBill (ID, BllNo, TrackID, Bllflag, Bchflag, VoidFlag, RecAmount, Orgid) VALUES (24, 'B24', 'R1', '1', '1', '0', 1, 2)");
 
+            Assert.Equal(11m, Convert.ToDecimal(auditing.RetrieveRow().Tables[0].Rows[0]["Amount"]));
+            BaseOp.Datarang = "1";
+            Exec("UPDATE ReceivableManageBill SET Orgid=1 WHERE ID<24");
+            Exec("UPDATE PayableManageBill SET Orgid=1");
             DataTable totals = auditing.RetrieveRow().Tables[0];
             Assert.Equal(10m, Convert.ToDecimal(totals.Rows[0]["Amount"]));
             Assert.Equal(4m, Convert.ToDecimal(totals.Rows[1]["Amount"]));
