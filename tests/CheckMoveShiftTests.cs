@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using System.IO;
 using BaseClient;
 using StoreLogic;
 using Xunit;

@@ -1,5 +1,6 @@
 // Stand-ins for the maker's client framework: the user's permission tables (GetBaseData), the shared formats and
-// settings (PubString, PubVar, PublicClass) and the constants that the fee jobs compare with (Info).
+// settings (PubString, PubVar, PublicClass), the constants that the fee jobs compare with (Info) and the AES string
+// decoder (AES), which decodes nothing.
 using System;
 using System.Data;
 using System.IO;
