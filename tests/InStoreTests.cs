@@ -82,9 +82,12 @@ namespace Tests
         public void RetrieveRowReadsTheBillItsLinesAndBothFeeTables()
         {
             long id = Convert.ToInt64(SavedBill("IN-GET").Tables[0].Rows[0]["storeid"]);
-            Exec("INSERT INTO Fee_D (Fee_Dadd_id, StoreID, OSType, OSFeeLineNO) VALUES (1, " + id + ", '9584', '1')");
+            Exec("INSERT INTO Fee_D (StoreID, OSType, OSFeeLineNO) VALUES (" + id + ", '9584', '1')");
 
             DataSet data = store.RetrieveRow(id);
+            data.Tables[2].Rows[0]["status"] = "E";
+            Assert.Equal(1, store.SaveData(data));
+            Assert.Equal("E", Value("SELECT status FROM Fee_D WHERE StoreID=" + id));
 
             Assert.Equal(4, data.Tables.Count);
             Assert.Equal("IN-GET", data.Tables[0].Rows[0]["billno"]);
@@ -169,6 +172,7 @@ namespace Tests
         {
             DataRow row = store.AddRow("9670").Tables[0].Rows[0];
             row["p1"] = "77";
+            row["p2"] = "41";
             row["Orderno"] = "MOVE-1";
 
             Assert.Equal(1, store.UpdateStoreToPd("1", row));
@@ -176,7 +180,7 @@ namespace Tests
             Assert.Equal(1, store.UpdateStoreToPd("1", row));
 
             Assert.Equal("1", Value("SELECT COUNT(*) FROM StoreIn WHERE p1='77'"));
-            Assert.Equal("MOVE-2", Value("SELECT Orderno FROM StoreIn WHERE p1='77'"));
+            Assert.Equal("MOVE-2", Value("SELECT Orderno FROM StoreIn WHERE BarCode4='41'"));
         }
 
         [Fact]
@@ -206,6 +210,7 @@ namespace Tests
         {
             Exec("INSERT INTO CS (CsID, CsNo, CsName) VALUES (13, 'C13', 'Customer 13')");
             Exec("INSERT INTO StoreIn (storeid, orgid, CsID, billno, InType, Indate) VALUES (921, 1, 13, 'L-1', '9253', '2026-01-02')");
+            Exec("UPDATE StoreIn SET Generateby='alice' WHERE storeid=921");
             Exec("INSERT INTO StoreIn (storeid, orgid, CsID, billno, InType, Indate) VALUES (922, 2, 13, 'L-2', '9253', '2026-01-03')");
             Exec("INSERT INTO CsClassCode (CsClassCodeID, ClName) VALUES ('9253', 'Purchase')");
             Exec("INSERT INTO StoreProgram_ChangeLog (StoreProgram_ChangeLogID, StoreID, Quantity) VALUES (923, 921, 5)");
@@ -218,6 +223,8 @@ namespace Tests
             Assert.Equal("Purchase", inform.Rows[0]["Intypename"]);
             Assert.Equal(5m, Convert.ToDecimal(inform.Rows[0]["totalqty"]));
             Assert.Single(store.AffirmList(where).Rows);
+            BaseOp.Datarang = "9866";
+            Assert.Equal("L-1", ((DataRow)Assert.Single(store.InformList(where).Rows))["BillNo"]);
             GetBaseData.UserCs = OneRow();
             Assert.Empty(store.ReturnList(where).Rows);
             Exec("INSERT INTO t_cs_Cspermissions (userid, csid) VALUES (7, 13)");
@@ -237,6 +244,7 @@ namespace Tests
             Assert.Equal(20m, Convert.ToDecimal(cs.Rows[0]["Qty"]));
             Assert.Equal("Bolt", store.SelectPd("PL-1").Rows[0]["PDName"]);
             Assert.Equal("Customer 4", store.CsChanged("C4").Rows[0]["Descripton"]);
+            BaseOp.Datarang = "9864";
             Assert.Equal("PL-1", store.IniWhsList(" WHERE storeid=932").Rows[0]["PdNo"]);
         }
 
@@ -275,7 +283,6 @@ namespace Tests
         {
             Exec("INSERT INTO StoreIn (storeid, orgid, billno, VendorID, CsID, batchno) VALUES (951, 1, 'PR-1', 2, 3, 'B1')");
             Exec("INSERT INTO StoreProgram_ChangeLog (StoreProgram_ChangeLogID, StoreID, PdTypeID, Instatus, TotalQty) VALUES (952, 951, 953, 'OK', 25)");
-            Exec("INSERT INTO StoreProgram_Sum (StoreID, TotalQty, TotalCube) VALUES (951, 25, 1)");
             Exec("INSERT INTO Vendor (VendorID, Orgid, VendorNO) VALUES (2, 1, 'V2')");
             Exec("INSERT INTO PDType (PDTypeID, PDNo, Qty) VALUES (953, 'PR', 10)");
             Exec("INSERT INTO CS (CsID, CsNo) VALUES (3, 'C3')");
@@ -307,7 +314,10 @@ namespace Tests
             string file = Path.Combine(PublicClass.GetDefaultDir(), "Export", "bill.zip");
             using (var book = new NPOI.HSSF.UserModel.HSSFWorkbook(File.OpenRead(file)))
                 Assert.Equal("IN-XLS", book.GetSheet("Head").GetRow(1).GetCell(book.GetSheet("Head").GetRow(0).Cells.FindIndex(c => c.StringCellValue == "billno")).StringCellValue);
-            Assert.Equal(2, store.ReturnDataSet(id, "2", "1").Tables.Count);
+            Exec("INSERT INTO PDType (PDTypeID, PDNo) VALUES (961, 'X1'), (962, 'X2')");
+            DataSet data = store.ReturnDataSet(id, "2", "1");
+            Assert.Equal(2, data.Tables.Count);
+            Assert.Equal(12m, Convert.ToDecimal(((DataRow)Assert.Single(data.Tables[0].Rows))["qtys"]));
         }
     }
 }

@@ -261,7 +261,7 @@ namespace StoreLogic
             }
             if (binid != "")
             {
-                Wherestr = Wherestr + " AND P2=" + long.Parse(binid).ToString() + "";
+                Wherestr = Wherestr + " AND BarCode4=" + long.Parse(binid).ToString() + "";
             }
             
 
@@ -507,7 +507,7 @@ namespace StoreLogic
             switch (BaseOp.Datarang)
             {
                 case("9866"):
-                    strWhere.Append(" AND StoreIn.Generateby=" + BaseOp.Userid.ToString());
+                    strWhere.Append(" AND StoreIn.Generateby='" + SqlText(BaseOp.Username) + "'");
                     break;
                 case("9864"):
                     strWhere.Append(" AND StoreIn.Orgid=" + BaseOp.Orgid.ToString());
@@ -631,7 +631,7 @@ namespace StoreLogic
         public DataTable IniWhsList(string Arg_where)
         {
             StringBuilder strSql = new StringBuilder();
-            strSql.Append("SELECT Storeid,a.PdTypeID,a.PdNo,a.PdName,'' as Barcode,'' as Lineno,0 AS stillqty,0 AS Totalqty FROM StoreIn a ");
+            strSql.Append("SELECT Storeid,StoreIn.PdTypeID,StoreIn.PdNo,StoreIn.PdName,'' as Barcode,'' as Lineno,0 AS stillqty,0 AS Totalqty FROM StoreIn ");
             strSql.Append(CreateWhere(Arg_where));
             return BaseOp.ReturnDataTable(strSql.ToString());
 
@@ -1031,7 +1031,7 @@ namespace StoreLogic
             else
             {
 
-                mtype = "  SELECT a.*, d.TotalQty as qtys, CAST(ISNULL(b.ClName,a.InType) as nvarchar(20)) as intypename,c.VendorNO,c.VendorName,c.VendorAlise,c.Address VendorAddress, pd.PDNO, pd.BarCode1, pd.BarCode2, pd.PDAbc, pd.PDCategory,pd.OriginalPlace,pd.Content,Whs.WhsNameC as whsname, cs.CsNo as csno, cs.CsName as csnamec FROM StoreIn a  left join CsClassCode b on Convert(nvarchar(20),a.Intype)=b.CsClassCodeID LEFT Join Vendor c on a.VendorID=c.VendorID LEFT Join Storeprogram_Sum d on a.StoreID=d.StoreID left join whs on a.whsid=whs.whsid left join cs on a.csid=cs.csid , PDType pd Where a.StoreID= " + Arg_StoreID.ToString() + ";";
+                mtype = "  SELECT a.*, d.TotalQty as qtys, CAST(ISNULL(b.ClName,a.InType) as nvarchar(20)) as intypename,c.VendorNO,c.VendorName,c.VendorAlise,c.Address VendorAddress, pd.PDNO, pd.BarCode1, pd.BarCode2, pd.PDAbc, pd.PDCategory,pd.OriginalPlace,pd.Content,Whs.WhsNameC as whsname, cs.CsNo as csno, cs.CsName as csnamec FROM StoreIn a  left join CsClassCode b on Convert(nvarchar(20),a.Intype)=b.CsClassCodeID LEFT Join Vendor c on a.VendorID=c.VendorID LEFT Join Storeprogram_Sum d on a.StoreID=d.StoreID left join whs on a.whsid=whs.whsid left join cs on a.csid=cs.csid left join PDType pd on a.PdTypeID=pd.PdTypeID Where a.StoreID= " + Arg_StoreID.ToString() + ";";
 
             }
             if (arg_dtype == "1")
