@@ -91,11 +91,16 @@ namespace Tests
         {
             DataSet bill = SavedBill("OUT-SAVE");
             long id = Id(bill);
+            bill.Tables[2].Rows.Add()["INSID"] = id;
+            Assert.Equal(1, store.SaveData(bill));
 
             DataSet back = store.RetrieveRow(id);
             Assert.Equal(4, back.Tables.Count);
             Assert.Equal("OUT-SAVE", back.Tables[0].Rows[0]["BILLNO"]);
             Assert.Single(back.Tables[1].Rows);
+            back.Tables[2].Rows[0]["AMOUNT"] = 7;
+            Assert.Equal(1, store.SaveData(back));
+            Assert.Equal("7", Value("SELECT CAST(AMOUNT AS int) FROM T_OM_STOREFEEDETAIL WHERE INSID=" + id));
             Assert.Equal("6", Value("SELECT CAST(BOARDQTY AS int) FROM t_se_storedetail WHERE STOREID=" + id));
 
             bill.Tables[1].Rows[0]["BOARDQTY"] = 9;
@@ -121,11 +126,9 @@ namespace Tests
         [Fact]
         public void ListsShowTheBillsWithinTheUsersDataRange()
         {
-            Exec("INSERT INTO T_OM_STORE (STORE_ID, ORGID, CS_ID, ATTACH, STATU, APPROVE, ESCAPEMARK, REMARK1, REMARK2, WEIGHT, STORETYPE, SWITCHID) VALUES (821, 1, 5, 'Y', 'Y', 'Y', '2', 'Y', 'Y', 1, 'O', '0')");
-            Exec("INSERT INTO T_OM_STORE (STORE_ID, ORGID, CS_ID, ATTACH, STATU, APPROVE, ESCAPEMARK, REMARK1, REMARK2, WEIGHT, STORETYPE, SWITCHID) VALUES (822, 2, 6, 'Y', 'Y', 'Y', '2', 'Y', 'Y', 1, 'O', '0')");
+            Exec("INSERT INTO T_OM_STORE (STORE_ID, ORGID, CS_ID, ATTACH, STATU, APPROVE, ESCAPEMARK, REMARK1, REMARK2, WEIGHT, STORETYPE, SWITCHID, MAKER) VALUES (821, 1, 5, 'Y', 'Y', 'Y', '2', 'Y', 'Y', 1, 'O', '0', 'alice')");
+            Exec("INSERT INTO T_OM_STORE (STORE_ID, ORGID, CS_ID, ATTACH, STATU, APPROVE, ESCAPEMARK, REMARK1, REMARK2, WEIGHT, STORETYPE, SWITCHID, MAKER) VALUES (822, 2, 6, 'Y', 'Y', 'Y', '2', 'Y', 'Y', 1, 'O', '0', 'bob')");
             Exec("INSERT INTO T_OM_STOREFEEDETAIL (FEEDETAIL_ID, INSID, ORGID, CS_ID) VALUES (823, 821, 1, 5)");
-            Exec("INSERT INTO V_StorageFeeList (ORGID, CS_ID, OUTDATE) VALUES (1, 5, '2026-01-01')");
-            Exec("INSERT INTO HisStorageFeeList (ORGID, CS_ID, OUTDATE, QTY) VALUES (1, 5, '2026-01-01', 3)");
             const string where = " and a.STORE_ID in (821, 822)";
 
             Assert.Equal(2, store.InformList(where).Rows.Count);
@@ -134,8 +137,10 @@ namespace Tests
             Assert.Single(store.AffirmList(where).Rows);
             Assert.Single(store.ReturnList(where).Rows);
             Assert.Single(store.StoreFeeList("").Rows);
-            Assert.Single(store.StorageFeeList("").Rows);
-            Assert.Single(store.HisStorageFeeList(" and a.CS_ID=5").Rows);
+            Assert.Single(store.StorageFeeList(" and a.CS_ID=5").Rows);
+            BaseOp.Datarang = "0";
+            Assert.Single(store.InformList(where).Rows);
+            Assert.Single(store.StorageFeeList(" and a.CS_ID=5").Rows);
             GetBaseData.UserCs = OneRow();
             Assert.Empty(store.InformList(where).Rows);
             Exec("INSERT INTO t_bi_currentsituation (USERID, CS_ID) VALUES (7, 5)");
@@ -145,28 +150,38 @@ namespace Tests
         [Fact]
         public void SelectPdListReadsEachOfItsSources()
         {
-            Exec("INSERT INTO T_OM_STORE (STORE_ID, ORGID) VALUES (831, 1)");
-            Exec("INSERT INTO V_AssetsList (STORE_ID, ORGID, ITEMNO) VALUES (831, 1, 1)");
-            Exec("INSERT INTO V_AssetsListSub (STORE_ID, ORGID, CSNO, F_NO) VALUES (831, 1, 'ABCDEF', 'ABC.D.EF')");
-            Exec("INSERT INTO V_AssetsListSub (STORE_ID, ORGID, CSNO, F_NO) VALUES (831, 1, 'ABCDEF', 'X')");
-            Exec("INSERT INTO T_OM_SPLITWORKSHEET (SPLITSHEET_ID, STORE_ID, ORGID) VALUES (832, 831, 1)");
-            Exec("INSERT INTO V_SUBSTORAGE (STORE_ID, ORGID) VALUES (831, 1)");
+            long id = Id(SavedBill("OUT-SRC"));
+            Exec("INSERT INTO V_AssetsListSub (STORE_ID, ORGID, CSNO, F_NO) VALUES (" + id + ", 1, 'ABCDEF', 'ABC.D.EF')");
+            Exec("INSERT INTO V_AssetsListSub (STORE_ID, ORGID, CSNO, F_NO) VALUES (" + id + ", 1, 'ABCDEF', 'X')");
+            Exec("INSERT INTO T_OM_SPLITWORKSHEET (SPLITSHEET_ID, STORE_ID, ORGID) VALUES (832, " + id + ", 1)");
 
             foreach (string source in new[] { "T_OM_STORE", "V_AssetsList", "V_AssetsListSub", "T_OM_SPLITWORKSHEET", "V_SUBSTORAGE" })
-                Assert.Single(store.SelectPdList(" and a.STORE_ID=831", source).Rows);
+                Assert.Single(store.SelectPdList(" and a.STORE_ID=" + id, source).Rows);
         }
 
         [Fact]
         public void HistoricalDailyCountsReadTheCustomersDays()
         {
-            Exec("INSERT INTO HisStorageFeeList (CS_ID, OUTDATE, QTY) VALUES (41, '2026-02-01', 2)");
-            Exec("INSERT INTO HisStorageFeeList (CS_ID, OUTDATE, QTY) VALUES (41, '2026-02-01 10:00:00', 3)");
-            Exec("INSERT INTO HisStorageFeeList (CS_ID, OUTDATE, QTY) VALUES (41, '2026-02-03', 4)");
+            DataSet bill = SavedBill("OUT-HIS");
+            DataRow first = bill.Tables[1].Rows[0];
+            first["CS_ID"] = 41;
+            first["QTY"] = 2;
+            first["INDATE"] = new DateTime(2026, 2, 1);
+            first["OUTDATE"] = new DateTime(2026, 2, 2);
+            DataRow second = bill.Tables[1].Rows.Add();
+            second["STOREDET_ID"] = BaseOp.GetTableId("T_Om_StoreDetail");
+            second["STORE_ID"] = Id(bill);
+            second["CS_ID"] = 41;
+            second["QTY"] = 3;
+            second["INDATE"] = new DateTime(2026, 2, 1);
+            Assert.True(store.SaveData(bill) > 0);
 
             Assert.Equal(2, store.HisStorageFeeList(41, "2026-02-01", "2").Rows.Count);
             DataTable days = store.HisStorageFeeShowList(41, "2026-02-01", "3");
-            Assert.Equal(2, days.Rows.Count);
+            Assert.Equal(3, days.Rows.Count);
             Assert.Equal(5m, Convert.ToDecimal(days.Rows[0]["QTY"]));
+            Assert.Equal(3m, Convert.ToDecimal(days.Rows[1]["QTY"]));
+            Assert.Equal(3, store.HisStorageFeeList(" and a.CS_ID=41").Rows.Count);
         }
 
         [Fact]
@@ -174,9 +189,20 @@ namespace Tests
         {
             Exec("INSERT INTO Syspara (ParaCode, ParaValue) VALUES ('487E99CAEE0F49E39C1E1B45A86C424F', 'Y')");
             Exec("INSERT INTO t_bi_whs (WHS_ID, WHSNAME) VALUES ('W1', 'North')");
-            Exec("INSERT INTO T_OM_STORE (STORE_ID, ORGID, CS_ID, WHS_ID, BILLNO) VALUES (841, 1, 8, 'W1', 'SP-1')");
-            Exec("INSERT INTO V_AssetsList (STORE_ID, ORGID, ITEMNO, CS_ID, BOARDQTY, TRAYQTY, CARRIER, remark, BGDATE) VALUES (841, 1, 842, 8, 2.5, 3, 'Truck', 'fragile', '2026-01-05')");
-            Exec("INSERT INTO V_AssetsList (STORE_ID, ORGID, ITEMNO, CS_ID) VALUES (841, 1, 843, 8)");
+            DataSet earlier = SavedBill("SP-1");
+            long id = Id(earlier);
+            DataRow head = earlier.Tables[0].Rows[0];
+            head["WHS_ID"] = "W1";
+            head["CARRIER"] = "Truck";
+            head["BGDATE"] = new DateTime(2026, 1, 5);
+            earlier.Tables[1].Rows[0]["BOARDQTY"] = 2.5m;
+            earlier.Tables[1].Rows[0]["REMARK"] = "fragile";
+            DataRow second = earlier.Tables[1].Rows.Add();
+            second["STOREDET_ID"] = BaseOp.GetTableId("T_Om_StoreDetail");
+            second["STORE_ID"] = id;
+            second["ITEMNO"] = 843;
+            Assert.True(store.SaveData(earlier) > 0);
+            Exec("UPDATE T_OM_STORE SET CS_ID=8 WHERE STORE_ID=" + id);
 
             DataTable found = store.SelectPd("North", "billno", "SP", 8);
             Assert.Single(found.Rows);
@@ -186,13 +212,14 @@ namespace Tests
             DataRow current = bill.Tables[1].NewRow();
             current["STORE_ID"] = bill.Tables[0].Rows[0]["STORE_ID"];
             bill.Tables[1].Rows.Add(current);
-            DataRow[] lines = store.SelectPdList(" and a.STORE_ID=841", "V_AssetsList").Select();
+            DataRow[] lines = store.SelectPdList(" and a.STORE_ID=" + id, "V_AssetsList").Select();
             Assert.Equal(2, store.AddOutPd(bill.Tables[1], current, 0, lines));
             Assert.Equal(2.5m, current["BOARDQTY"]);
             Assert.Equal("Truck", current["CARRIERNAME"]);
             Assert.Equal("fragile", current["REMARK"]);
+            Assert.Equal(new DateTime(2026, 1, 5), current["INDATE"]);
             Assert.Equal(0, store.AddOutPd(bill.Tables[1], current, 0, lines));
-            Assert.Equal(0, store.AddOutPd(bill.Tables[1], 841, lines));
+            Assert.Equal(0, store.AddOutPd(bill.Tables[1], (int)id, lines));
             Assert.Equal(4, bill.Tables[1].Rows.Count);
         }
 
@@ -219,18 +246,15 @@ namespace Tests
         public void PrintsReadTheBillForTheReports()
         {
             long id = Id(SavedBill("OUT-PRT"));
-            Exec("INSERT INTO V_PRINTSPLITSTORE (STORE_ID, STOREDET_ID) VALUES (" + id + ", 1)");
             Exec("INSERT INTO BillReport (T_BI_BILLREPORT_ID, T_BI_SONBILLREPORT_ID, STAT, FORMULA) VALUES (7, 1, 'Y', 'select BILLNO from T_OM_STORE where STORE_ID={0}')");
-            Exec("INSERT INTO V_WORKSHEET (STORE_ID, STATE) VALUES (" + id + ", '1')");
-            Exec("INSERT INTO V_WORKSHEET (STORE_ID, STATE) VALUES (" + id + ", '0')");
-            Exec("INSERT INTO T_OM_SPLITWORKSHEET (SPLITSHEET_ID, STORE_ID, PICK_ID) VALUES (861, " + id + ", 862)");
+            Exec("INSERT INTO T_OM_SPLITWORKSHEET (SPLITSHEET_ID, STORE_ID, PICK_ID, ITEMNO) VALUES (861, " + id + ", 862, " + (100 + id) + ")");
             Exec("INSERT INTO t_se_storedetail (STOREID, pick_num, undertype) VALUES (0, 862, 'I')");
 
             Assert.Equal("OUT-PRT", store.BillPrint(id.ToString()).Tables[0].Rows[0]["BILLNO"]);
             store.BillPrint(id.ToString(), "outstore");
             Assert.Contains("OUT-PRT", File.ReadAllText(Path.Combine(PublicClass.GetDefaultDir(), "outstore.xml")));
             store.SplitPrint(id.ToString(), "split");
-            Assert.True(File.Exists(Path.Combine(PublicClass.GetDefaultDir(), "split.xml")));
+            Assert.Contains("<STOREDET_ID>", File.ReadAllText(Path.Combine(PublicClass.GetDefaultDir(), "split.xml")));
             Assert.Equal("OUT-PRT", store.BillPrint(id.ToString(), 7).Tables[0].Rows[0][0]);
             Assert.Single(store.WorksheetPrint(id).Tables[0].Rows);
             Assert.Equal("手工部", store.WhsWorkPrint(id).Tables[0].Rows[0]["wtype"]);
@@ -264,7 +288,7 @@ namespace Tests
             Assert.Equal("Y", Value("SELECT REFERED FROM T_OM_STORE WHERE STORE_ID=881"));
             Assert.Equal(1, store.StorageQty(884));
             Assert.Equal(1, store.AffirmQty("9"));
-            Assert.Equal(new DateTime(2026, 5, 1), store.GetMinIndate("Acme"));
+            Assert.Equal(new DateTime(2026, 4, 1), store.GetMinIndate("Acme"));
             Assert.Single(store.OutTips("5", lines).Rows);
             Assert.Empty(store.OutTips("6", lines).Rows);
             store.UpateChangeQty("884;x");
@@ -330,7 +354,9 @@ namespace Tests
             DataSet back = store.RetrieveWhsDayhFee(" and BILLNO='DAY-1'");
             Assert.Single(back.Tables[0].Rows);
             Assert.Single(back.Tables[1].Rows);
-            Assert.Equal("12", Value("SELECT CAST(AMOUNT AS int) FROM T_OM_HISWHSDAYHFEE WHERE STORE_ID=895"));
+            back.Tables[2].Rows[0]["AMOUNT"] = 15;
+            Assert.Equal(1, store.SaveWhsDayhFee(back));
+            Assert.Equal("15", Value("SELECT CAST(AMOUNT AS int) FROM T_OM_HISWHSDAYHFEE WHERE STORE_ID=895"));
         }
     }
 }

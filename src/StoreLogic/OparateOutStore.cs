@@ -516,7 +516,7 @@ namespace StoreLogic
             switch (BaseOp.Datarang)
             {
                 case "0":
-                    sbWhere.Append(" and a.MAKER=" + BaseOp.Userid.ToString());
+                    sbWhere.Append(" and a.MAKER='" + (BaseOp.Username ?? "").Replace("'", "''") + "'");
                     break;
                 case "1":
                     sbWhere.Append(" and a.ORGID=" + BaseOp.Orgid.ToString());
@@ -1409,6 +1409,11 @@ namespace StoreLogic
             sql.Append(arg_where);
             sql.Append(" order by feecode,billno; ");
 
+            //查询仓储日费
+            sql.Append(@"select * from V_T_OM_HISWHSDAYHFEE where store_id in (select store_id from t_om_store where 1=1 ");
+            sql.Append(arg_where);
+            sql.Append(" and cs_id=0); ");
+
             return BaseOp.ReturnDataSet(sql.ToString());
 
         }
@@ -1463,7 +1468,7 @@ namespace StoreLogic
         public DateTime GetMinIndate(string arg_csname)
         {
             DateTime retTime = DateTime.Now;
-            string strSql = "select * from t_om_store where csname='{0}' and orgid='{1}' and statu='Y' order by bgdate desc ";
+            string strSql = "select * from t_om_store where csname='{0}' and orgid='{1}' and statu='Y' order by bgdate asc ";
             strSql = string.Format(strSql, (arg_csname ?? "").Replace("'", "''"), BaseOp.Orgid);
             DataTable tempt = BaseOp.ReturnDataTable(strSql);
             if (tempt.Rows.Count > 0)

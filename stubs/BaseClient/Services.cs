@@ -30,15 +30,22 @@ namespace BaseClient
             return BaseOp.Query("SELECT * FROM zt_feestandard WHERE CsID=@p0 AND FeeType=@p1 AND CFeesNameNo=@p2", csid, feetype, feeid);
         }
 
-        /// <summary>HisStorageFeeList rows of the customer with outdate in [bgdate, bgdate + days).</summary>
+        /// <summary>Counts the customer's quantity in stock on each day of [bgdate, bgdate + days) from the bill lines
+        /// (in by that day, not out by it), records the days in HisStorageFeeList and returns them.</summary>
         public DataSet CountHisDayWhsPd(int csid, string bgdate, string days)
         {
+            DateTime begin = DateTime.Parse(bgdate, CultureInfo.InvariantCulture).Date;
+            HisDays("DELETE FROM HisStorageFeeList WHERE CS_ID=@p0 AND OUTDATE>=@p1 AND OUTDATE<@p2", csid, bgdate, days);
+            for (DateTime day = begin; day < begin.AddDays(int.Parse(days)); day = day.AddDays(1))
+                BaseOp.Query("INSERT INTO HisStorageFeeList (CS_ID, ORGID, OUTDATE, QTY) SELECT @p0, @p1, @p2, COALESCE(SUM(QTY), 0) FROM T_Om_StoreDetail"
+                    + " WHERE CS_ID=@p0 AND date(INDATE)<=@p2 AND (OUTDATE IS NULL OR date(OUTDATE)>@p2)", csid, BaseOp.Orgid, day.ToString("yyyy-MM-dd"));
             return HisDays("SELECT * FROM HisStorageFeeList WHERE CS_ID=@p0 AND OUTDATE>=@p1 AND OUTDATE<@p2 ORDER BY OUTDATE", csid, bgdate, days);
         }
 
-        /// <summary>The same rows summed a day.</summary>
+        /// <summary>The same count, summed a day.</summary>
         public DataSet CountHisDayWhsPd_Show(int csid, string bgdate, string days)
         {
+            CountHisDayWhsPd(csid, bgdate, days);
             return HisDays("SELECT date(OUTDATE) AS OUTDATE, SUM(QTY) AS QTY, SUM(AMOUNT) AS AMOUNT FROM HisStorageFeeList WHERE CS_ID=@p0 AND OUTDATE>=@p1 AND OUTDATE<@p2 GROUP BY date(OUTDATE) ORDER BY 1", csid, bgdate, days);
         }
 
