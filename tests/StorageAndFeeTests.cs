@@ -20,16 +20,17 @@ namespace Tests
         [Fact]
         public void StockListsShowTheBillsWithinTheUsersDataRange()
         {
-            Exec("INSERT INTO View_StorageBill (Orgid, CarrierCode, StationCode, ShipName, VoyNo, Status, Svdate, Adate, QTY, TEU) VALUES (1, 'CA', 'ST', 'Ship', 'V1', '在库', '2026-01-02', '2026-02-01', 2, 1)");
-            Exec("INSERT INTO View_StorageBill (Orgid, CarrierCode, StationCode, ShipName, VoyNo, Status, Svdate, Adate, QTY, TEU) VALUES (1, 'CB', 'ST', 'Ship', 'V1', '结束', '2026-01-01', '2026-03-01', 3, 2)");
-            Exec("INSERT INTO View_StorageBill (Orgid, CarrierCode, StationCode, ShipName, VoyNo, Status, Svdate, Adate, QTY, TEU) VALUES (2, 'CA', 'ST', 'Ship', 'V1', '结束', '2026-01-03', '2026-03-02', 4, 1)");
+            Exec("INSERT INTO View_StorageBill (Orgid, CarrierCode, StationCode, ShipName, VoyNo, Status, Svdate, Adate, QTY, TEU) VALUES (1, 'CA', 'ST', 'HANJIN', 'V1', '结束', '2026-01-02', '2026-02-01', 2, 1)");
+            Exec("INSERT INTO View_StorageBill (Orgid, CarrierCode, StationCode, ShipName, VoyNo, Status, Svdate, Adate, QTY, TEU) VALUES (1, 'CA', 'ST', 'HANJIN', 'V1', '在库', '2026-01-04', '2026-03-01', 5, 1)");
+            Exec("INSERT INTO View_StorageBill (Orgid, CarrierCode, StationCode, ShipName, VoyNo, Status, Svdate, Adate, QTY, TEU) VALUES (1, 'CB', 'ST', 'HANJIN', 'V1', '结束', '2026-01-01', '2026-03-01', 3, 2)");
+            Exec("INSERT INTO View_StorageBill (Orgid, CarrierCode, StationCode, ShipName, VoyNo, Status, Svdate, Adate, QTY, TEU) VALUES (2, 'CA', 'ST', 'HANJIN', 'V1', '结束', '2026-01-03', '2026-03-02', 4, 1)");
 
             Assert.Equal(3, storage.StorageList("").Rows.Count);
             BaseOp.Datarang = "1";
             DataTable list = storage.StorageList("");
             Assert.Equal(2, list.Rows.Count);
             Assert.Equal("CB", list.Rows[0]["CarrierCode"]);
-            Assert.Single(storage.HisStorageList("2026-02-15", "2026-03-15", " and G.VoyNo='V1'").Rows);
+            Assert.Single(storage.HisStorageList("2026-02-15", "2026-03-15", " and H.ShipName='HANJIN'").Rows);
             Assert.Empty(storage.HisStorageList("2026-03-05", "", "").Rows);
             DataTable amounts = storage.StorageAmtList("");
             Assert.Equal(5m, Convert.ToDecimal(amounts.Rows[0]["Amt"]));
@@ -63,6 +64,8 @@ namespace Tests
             Exec("INSERT INTO ReceivableManageBill (ID, BllNo, TrackID, Bllflag, Bchflag, VoidFlag, RecAmount, Orgid) VALUES (24, 'B24', 'R1', '1', '1', '0', 1, 2)");
 
             Assert.Equal(11m, Convert.ToDecimal(auditing.RetrieveRow().Tables[0].Rows[0]["Amount"]));
+            GetBaseData.UserPort = OneRow();
+            Exec("INSERT INTO SYUSERPORT (Userid, Port) VALUES (7, 'SHA')");
             BaseOp.Datarang = "1";
             Exec("UPDATE ReceivableManageBill SET Orgid=1 WHERE ID<24");
             Exec("UPDATE PayableManageBill SET Orgid=1");
@@ -116,7 +119,7 @@ namespace Tests
         {
             Exec("INSERT INTO ReceivableManageBill (ID) VALUES (51)");
             Exec("INSERT INTO ReceivableManageBillAP (BxID) VALUES (51)");
-            Exec("INSERT INTO ReceivableManageBill (ID) VALUES (52)");
+            Exec("INSERT INTO PayableManageBill (ID) VALUES (52)");
             Exec("INSERT INTO ReceivableManageBill (ID) VALUES (53)");
             Exec("INSERT INTO PayableManageBill (ID) VALUES (54)");
 
@@ -124,7 +127,8 @@ namespace Tests
             Assert.Equal(1, auditing.MulDel("PayableManageBill", 52));
             Assert.Equal(1, auditing.MulDel("ReceivableOther", 53));
             Assert.Equal(1, auditing.MulDel("PayableOther", 54));
-            Assert.Equal("0", Value("SELECT COUNT(*) FROM ReceivableManageBill"));
+            Assert.Equal("0", Value("SELECT COUNT(*) FROM ReceivableManageBill WHERE ID BETWEEN 51 AND 54"));
+            Assert.Equal("0", Value("SELECT COUNT(*) FROM PayableManageBill WHERE ID BETWEEN 51 AND 54"));
         }
 
         [Fact]

@@ -83,11 +83,13 @@ namespace JobLogic
 
             with1.Append(" select '应收费用' Cost,Sum(AM.RecAmount) as Amount,Sum(AM.RecAmount)  TotalAmount, ");
             with1.Append(" 0 Approved,0 NotApproved,0 isApproved,0 No,'' tabname from ReceivableManageBill H  ");
+            with1.Append(" Inner Join GTMAIN AS GA ON H.TrackID = GA.TrackID  ");
             with1.Append(" inner join ReceivableManageBill AM on H.BllNo=AM.BllNo ");
             with1.Append(" where 1=1 " + CreateWhere("") + " and H.Bllflag='1' and H.Bchflag<>'3' and H.VoidFlag='{0}' ");
             with1.Append(" union all ");
             with1.Append(" select '应付费用' Cost,Sum(AM.PayAmount) Amount,Sum(AM.PayAmount) as TotalAmount, ");
             with1.Append(" 0 Approved,0 NotApproved,0 isApproved,0 No,'' tabname from PayableManageBill H  ");
+            with1.Append(" Inner Join GTMAIN AS GA ON H.TrackID = GA.TrackID  ");
             with1.Append(" inner join PayableManageBill AM on H.BllNo=AM.BllNo ");
             with1.Append(" where 1=1 " + CreateWhere("") + " and H.Bllflag='1' and H.Bchflag<>'3' and H.VoidFlag='{0}' ");
             DataSet tmpds = BaseClient.BaseOp.ReturnDataSet(with1.ToString().Replace("{0}", "0"));
@@ -252,7 +254,7 @@ namespace JobLogic
                     break;
                 case ("PayableManageBill"):
                     sql = "DELETE  ReceivableManageBillAP WHERE BxID =" + arg_tableid.ToString();
-                    sql = sql + " DELETE  ReceivableManageBill WHERE ID =" + arg_tableid.ToString();
+                    sql = sql + " DELETE  PayableManageBill WHERE ID =" + arg_tableid.ToString();
                     break;
                 case ("ReceivableOther"):
                     sql = "DELETE  ReceivableManageBill WHERE ID =" + arg_tableid.ToString();

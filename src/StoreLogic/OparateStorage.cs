@@ -89,13 +89,13 @@ namespace StoreLogic
         public DataTable HisStorageList(string arg_bgdate, string arg_eddate, string Arg_where)
         {
             string NetWeightOn = BaseClient.BaseOp.ReadIniData("Function", "NetWeightOn", "");
-            Arg_where = Arg_where.Replace("H", "G");
+            Arg_where = Arg_where.Replace("H.", "G.");
             StringBuilder sqlStr = new StringBuilder();
             sqlStr.Append("Select * From View_StorageBill G Where 1=1 and G.Adate is not null and 2=2 ");
             sqlStr.Append(CreateWhere(Arg_where));
             if (NetWeightOn == "1")
             {
-                sqlStr.Append(" and G.Status='在库'");
+                sqlStr.Append(" and G.Status<>'在库' ");
             }
             sqlStr.Append(" and G.Status = '结束' ");
             if (arg_bgdate.Trim() != "")
