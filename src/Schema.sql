@@ -79,8 +79,10 @@ CREATE TABLE TD_WAREHOUSE_MOVEB (WHSMOVE_BID bigint, WHSMove_Mid bigint, Flag_de
 CREATE TABLE td_warehouse_a (WHA_ID bigint, whs_tid bigint, WHSMove_Mid bigint, SKUID bigint, skucode nvarchar(200), Item_Code nvarchar(200), Item_Name nvarchar(200), SKUPrice decimal(18,2), ProduceDate nvarchar(200), ValidDate nvarchar(200), SN nvarchar(200), Cartonno nvarchar(200), [Unit] nvarchar(200), QtyOnhand decimal(18,2), Qty decimal(18,2), RequestQty decimal(18,2), PickQty decimal(18,2), ReceivedQty decimal(18,2), TfmQty decimal(18,2), PRODUCTDATE nvarchar(200), TFMDATE nvarchar(200), Flag_delete bigint, [No] bigint);
 CREATE TABLE td_warehouse (warehouse_id bigint, Warehouse_code nvarchar(200));
 -- Shifts (OparateStorageShift)
-CREATE TABLE whsShift (MID bigint, whsShift_Mid bigint, FormId nvarchar(200), whsShift_State nvarchar(200), Orgid bigint, Dept nvarchar(200), Deptid bigint, Operator nvarchar(200), ChginOperator nvarchar(200), ChginOperatorid bigint, chgDate datetime, aprovestate nvarchar(200), whsShift_Type nvarchar(200));
 CREATE TABLE whsShift_M (MID bigint, whsShift_Mid bigint, FormId nvarchar(200), whsShift_State nvarchar(200), whsfrom bigint, whsto bigint, shifttime nvarchar(200), Operator nvarchar(200), Operatorid bigint, ApproveNum bigint, ApproveName nvarchar(200), Orgid bigint, Dept nvarchar(200), Deptid bigint, ChginOperator nvarchar(200), ChginOperatorid bigint, chgDate datetime, aprovestate nvarchar(200), whsShift_Type nvarchar(200));
+-- whsShift is the bill head itself: the jobs that read or approve it reach whsShift_M.
+CREATE VIEW whsShift AS SELECT * FROM whsShift_M;
+CREATE TRIGGER whsShift_Approve INSTEAD OF UPDATE ON whsShift BEGIN UPDATE whsShift_M SET whsShift_State = NEW.whsShift_State WHERE MID = OLD.MID; END;
 CREATE TABLE whsShift_I (whsShift_Iid bigint, whsShift_Mid bigint, Prodid bigint, Unitid bigint, DeptID bigint, whsShift_State nvarchar(200), lotid bigint, qty decimal(18,2), remark nvarchar(200), price decimal(18,2), fcargoid bigint, tcargoid bigint, partnumber nvarchar(200), partname nvarchar(200));
 CREATE TABLE Location (mid bigint, [name] nvarchar(200));
 CREATE TABLE product (prodid bigint, partname nvarchar(200), partnumber nvarchar(200));

@@ -16,14 +16,6 @@ namespace Tests
         {
         }
 
-        private static DataRow Row(params string[] columns)
-        {
-            var table = new DataTable();
-            foreach (string column in columns)
-                table.Columns.Add(column);
-            return table.Rows.Add();
-        }
-
         [Fact]
         public void StockCheckIsCreatedSavedApprovedAndDeleted()
         {
@@ -33,13 +25,15 @@ namespace Tests
             head["IfMonth"] = "1";
             head["WhsCheckDate"] = new DateTime(2026, 3, 9);
             bill.Tables.Add(check.RetrieveRow(0).Tables[1].Copy());
-            DataRow source = Row("PdGid", "StoreGid", "PdCode", "PdName", "PdModel", "Reissue", "Match", "RegionQty", "PackunitHs", "HsName", "MatType", "Lockqty");
-            source["PdGid"] = "11";
-            source["StoreGid"] = "12";
-            source["PdCode"] = "PC-1";
-            check.AddOutPd(id.ToString(), bill.Tables[1], new[] { source });
-            check.AddOutPd(id.ToString(), bill.Tables[1], new[] { source });
+            Exec("INSERT INTO Bas_Product (PdGid, PdCode) VALUES (11, 'CK-1')");
+            Exec("INSERT INTO Sd_Pdstore_D (StoreGid, PdGid) VALUES (12, 11)");
+            DataRow[] picked = check.SelectPdList(" where st.StoreGid=12").Select();
+            check.AddOutPd(id.ToString(), bill.Tables[1], picked);
+            check.AddOutPd(id.ToString(), bill.Tables[1], picked);
             Assert.Single(bill.Tables[1].Rows);
+            DataTable other = bill.Tables[1].Clone();
+            check.AddOutPd("0", other, picked);
+            Assert.NotEqual(bill.Tables[1].Rows[0]["WhsCheck_Did"], other.Rows[0]["WhsCheck_Did"]);
 
             Assert.Equal(2, check.SaveData(bill));
             Assert.Equal((int)id, check.IfExist("202603"));
@@ -48,8 +42,8 @@ namespace Tests
             Assert.Equal("1", check.isApprove(id));
             Assert.Equal(DateTime.Today, Convert.ToDateTime(check.BillPrint(id).Tables[0].Rows[0]["Approvertime"]).Date);
             DataSet back = check.RetrieveRow(id);
-            Assert.Equal("PC-1", back.Tables[1].Rows[0]["PdCode"]);
-            Assert.Equal("12", back.Tables[1].Rows[0]["WhsCheck_Did"].ToString());
+            Assert.Equal("CK-1", back.Tables[1].Rows[0]["PdCode"]);
+            Assert.Equal(11L, Convert.ToInt64(back.Tables[1].Rows[0]["PdGid"]));
             Assert.Equal(2, check.DelBill(id));
         }
 
@@ -97,7 +91,7 @@ namespace Tests
             Assert.Equal("MV-1", move.RetrieveList(" and Billno='MV-1'").Rows[0]["Billno"]);
             DataSet printed = move.BillPrint(id);
             Assert.Equal("SKU-32", printed.Tables[1].Rows[0]["Item_Code"]);
-            Assert.Equal(0, move.UpDataWhs(bill.Tables[0].Rows[0]));
+            Assert.Equal(2, move.UpDataWhs(bill.Tables[0].Rows[0]));
             Assert.Equal("1", Value("SELECT COUNT(*) FROM td_warehouse_a WHERE Item_Code='SKU-32' AND WHA_ID<>31"));
             Assert.Equal(2, move.DelBill(id));
             Assert.Equal(0, move.IfExist("MV-1"));
@@ -122,7 +116,6 @@ namespace Tests
         {
             Exec("INSERT INTO whsShift_I (whsShift_Iid, whsShift_Mid, Prodid, qty, fcargoid, partnumber) VALUES (51, 50, 52, 3, 53, 'V-52')");
             Exec("INSERT INTO Location (mid, name) VALUES (53, 'Rack A')");
-            Exec("INSERT INTO whsShift (MID, FormId, whsShift_State) VALUES (54, 'SH-54', '制单')");
             DataSet bill = shift.InsertRow();
             long id = Convert.ToInt64(bill.Tables[0].Rows[0]["MID"]);
             bill.Tables[0].Rows[0]["FormId"] = "SH-1";
@@ -138,9 +131,9 @@ namespace Tests
             Assert.Equal("Rack A", back.Tables[1].Rows[0]["FcargoName"]);
             Assert.NotEqual(51L, Convert.ToInt64(back.Tables[1].Rows[0]["whsShift_Iid"]));
             Assert.Single(shift.BillPrint(id).Tables[1].Rows);
-            Assert.Equal(1, shift.IfExist("SH-54"));
-            Assert.Equal(1, shift.Approve(54, "审核"));
-            Assert.Equal("审核", shift.isApprove(54));
+            Assert.Equal(1, shift.IfExist("SH-1"));
+            Assert.Equal(1, shift.Approve(id, "审核"));
+            Assert.Equal("审核", shift.isApprove(id));
             Assert.Equal(1, shift.UpDataWhs(id));
             Assert.Equal("作废", Value("SELECT whsShift_State FROM whsShift_M WHERE MID=" + id));
             Assert.Equal(2, shift.DelBill(id));
@@ -158,6 +151,7 @@ namespace Tests
             Exec("INSERT INTO prod (mid, partnumber, partname) VALUES (65, 'P-65', 'Pipe')");
 
             Assert.Equal(2, shift.RetrieveList(" where whsShift_m.FormId like 'SL-%' ").Rows.Count);
+            Assert.Equal("直接调拨", shift.RetrieveList(" where whsShift_m.FormId = 'SL-2' ").Rows[0]["'调出仓库'"]);
             BaseOp.Datarang = "本公司";
             DataTable list = shift.RetrieveList(" where whsShift_m.FormId like 'SL-%' ");
             Assert.Single(list.Rows);

@@ -236,9 +236,9 @@ namespace StoreLogic
                 {
                     vMID = BaseOp.GetTableId("Sd_WhsCheck_D");
                     vdr = Arg_Table.NewRow();
+                    SetOutPdItem(SelectRow, vdr);
                             vdr["WhsCheck_Mid"] =arg_WhsCheck_Mid;
                     vdr["WhsCheck_Did"] = vMID;
-                    SetOutPdItem(SelectRow, vdr);
                     Arg_Table.Rows.Add(vdr);
                 }
             }
@@ -251,7 +251,7 @@ namespace StoreLogic
         /// </summary>
         public DataTable SelectPdList(string arg_where)
         {
-            string SQLstr = @"Select top 20 StoreGid,PdCode,PdName,PdModel,PdSpace,st.Matbatch,st.ProductionDate,st.PdsnoContact,s.StoreType,st.StoreType as StoreTypeid, 
+            string SQLstr = @"Select top 20 StoreGid,st.PdGid,PdCode,PdName,PdModel,PdSpace,st.Matbatch,st.ProductionDate,st.PdsnoContact,s.StoreType,st.StoreType as StoreTypeid, 
 st.PdsnoNaiLong,st.Reissue,st.Match,st.Pdunitid,Un.PdUnitName,Un.HsName,st.PackunitHs,st.RegionQty,st.MatType,st.Lockqty
 from Sd_Pdstore_D st 
 inner join Bas_Product T on st.Pdgid=T.PdGid

@@ -384,7 +384,7 @@ Select * from td_warehouse_MOVEB where flag_delete=0 and   WHSMove_Mid='{0}'
               }
 
           }
-          return BaseOp.ExcSql(sql);
+          return num;
 
      
         }

@@ -97,8 +97,8 @@ namespace StoreLogic
         public DataTable RetrieveList(String Arg_where)
         {
             StringBuilder sb = new StringBuilder();
-            sb.Append(" select whsShift_m.MID,whsShift_m.whsShift_State [单据状态],whsShift_m.formid [单据编码],case whsfromWhs.fullname when null then '直接调拨' else whsfromWhs.fullname end "); 
-             sb.Append("['调出仓库'],WhsShift_M.whsfrom as ['调出仓库ID'],WhsShift_M.whsto as ['调入仓库ID'],case whstoWhs.fullname when null then '直接调拨' ");
+            sb.Append(" select whsShift_m.MID,whsShift_m.whsShift_State [单据状态],whsShift_m.formid [单据编码],case when whsfromWhs.fullname is null then '直接调拨' else whsfromWhs.fullname end "); 
+             sb.Append("['调出仓库'],WhsShift_M.whsfrom as ['调出仓库ID'],WhsShift_M.whsto as ['调入仓库ID'],case when whstoWhs.fullname is null then '直接调拨' ");
             sb.Append(" else whstoWhs.fullname end as ['调入仓库'],whsShift_m.shifttime [调拨日期],whsShift_m.Operator [操作员],");
             sb.Append("case when isnull(cast(whsShift_m.ApproveNum as varchar),0)=0 then null else CAST(whsShift_m.ApproveNum as varchar) + '-次' end as");
             sb.Append(" 审核次数,whsShift_m.ApproveName [审核人] ,whsShift_State as '单据状态' from whsShift_m ");

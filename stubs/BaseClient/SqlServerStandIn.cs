@@ -139,8 +139,8 @@ namespace BaseClient
                     first = prev = null;
                     if (tok == ";") continue;
                 }
-                if (tok == "(") depth++;
-                if (tok == ")") depth--;
+                if (tok == "(" || Is(first, "CREATE") && (Is(tok, "BEGIN") || Is(tok, "CASE"))) depth++;
+                if (tok == ")" || Is(first, "CREATE") && Is(tok, "END")) depth--;
                 cur.Add(tok);
                 if (Sig(tok))
                 {
