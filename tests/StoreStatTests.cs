@@ -19,7 +19,7 @@ namespace Tests
         {
             Exec("INSERT INTO BAS_ORG (ORGSID, ORGSTATUS, OrgName) VALUES (1, '1', 'Head office')");
             Exec("INSERT INTO BAS_ORG (ORGSID, ORGSTATUS, OrgName) VALUES (2, '1', 'Branch')");
-            Exec("INSERT INTO Sd_Whs (WhsGid, WhsCode, WhsName, Status) VALUES (5, '05', 'Main', 1)");
+            Exec("INSERT INTO Sd_Whs (WhsGid, WhsCode, WhsName, Status, CusGid) VALUES (5, '05', 'Main', 1, 9)");
             Exec("INSERT INTO Sd_PdStore_M (Mid, Orggid, Whsid, PdCode) VALUES (11, 1, 5, 'A')");
             Exec("INSERT INTO Sd_PdStore_M (Mid, Orggid, Whsid, PdCode) VALUES (12, 2, 5, 'B')");
             Exec("INSERT INTO Sd_Pdstore_D (MID, PdGid, StoreGid, LockQty) VALUES (11, 1, 13, 2)");
@@ -46,18 +46,22 @@ namespace Tests
             Assert.Empty(stat.InStorageStat("").Rows);
             Exec("INSERT INTO Sd_UserWhs (WhsGid, UsersGid, Status) VALUES (5, 7, '1')");
             Assert.Single(stat.InStorageStat("").Rows);
+            GetBaseData.UserCs = OneRow();
+            Exec("INSERT INTO Sd_CusUsers (CusGid, UsersGid, Status) VALUES (9, 7, '1')");
+            Assert.Single(stat.InStorageStat("").Rows);
+            Assert.Equal(2, stat.StoreStat(" ").Rows.Count);
         }
 
         [Fact]
         public void InOutListsReadTheirTables()
         {
-            Exec("INSERT INTO sd_willinout (billno, WhsName, mattype, deptcode, Whscode, outday, inday, status) VALUES ('IO-1', 'soldaria east', '成药', '22', '01', '2026-01-02', '2026-01-01', '1')");
+            Exec("INSERT INTO sd_willinout (billno, WhsName, mattype, deptcode, Whscode, outday, inday, status, CusGid, Whsid, STORETYPEID) VALUES ('IO-1', 'soldaria east', '成药', '22', '01', '2026-01-02', '2026-01-01', '1', 2, 3, '4')");
             Exec("INSERT INTO sd_willinout (billno, WhsName, mattype, deptcode, Whscode, outday, inday, status) VALUES ('IO-2', 'north', '成药', '22', '01', '2026-01-02', '2026-01-01', '1')");
-            Exec("INSERT INTO Sd_In_Out_Related (BillNo, Whscode, status, inbilldate) VALUES ('IR-1', '01', '1', '2026-01-01')");
+            Exec("INSERT INTO Sd_In_Out_Related (BillNo, Whscode, status, inbilldate, CusGid, Whsid, STORETYPEID) VALUES ('IR-1', '01', '1', '2026-01-01', 2, 3, '4')");
             Exec("INSERT INTO Sd_In_Out_Related (BillNo, Whscode, status, inbilldate) VALUES ('IR-2', '08', '1', '2026-01-01')");
-            Exec("INSERT INTO sd_pdstore_m_out (Ff_Gid, PdCode, Rkdate) VALUES (21, 'O-1', '2026-01-01')");
+            Exec("INSERT INTO sd_pdstore_m_out (Ff_Gid, PdCode, Rkdate, CusGid, Whsid, STORETYPEID) VALUES (21, 'O-1', '2026-01-01', 2, 3, '4')");
             Exec("INSERT INTO Sd_Pdstore_D_out (ff_mid, Qty) VALUES (21, 6)");
-            Exec("INSERT INTO sd_fydb (billno, transferamt, Rkdate) VALUES ('FY-1', 9, '2026-01-01')");
+            Exec("INSERT INTO sd_fydb (billno, transferamt, Rkdate, CusGid, Whsid, STORETYPEID) VALUES ('FY-1', 9, '2026-01-01', 2, 3, '4')");
 
             Assert.Equal("IO-1", stat.InOutStorageRelate("").Rows[0]["billno"]);
             Assert.Single(stat.InOutStorageRelate("").Rows);
@@ -65,6 +69,16 @@ namespace Tests
             Assert.Single(stat.InOutBillRelate("").Rows);
             Assert.Equal(6m, Convert.ToDecimal(stat.OutStorageStat("").Rows[0]["Qty"]));
             Assert.Equal("FY-1", stat.SplitDetail("").Rows[0]["billno"]);
+            GetBaseData.UserCs = OneRow();
+            GetBaseData.UserWhs = OneRow();
+            GetBaseData.UserStoretype = OneRow();
+            Exec("INSERT INTO Sd_CusUsers (CusGid, UsersGid, Status) VALUES (2, 7, '1')");
+            Exec("INSERT INTO Sd_UserWhs (WhsGid, UsersGid, Status) VALUES (3, 7, '1')");
+            Exec("INSERT INTO Sd_UserStoretype (StoreTypeGid, UsersGid, Status) VALUES ('4', 7, '1')");
+            Assert.Single(stat.InOutStorageRelate("").Rows);
+            Assert.Single(stat.InOutBillRelate("").Rows);
+            Assert.Single(stat.OutStorageStat("").Rows);
+            Assert.Single(stat.SplitDetail("").Rows);
         }
 
         [Fact]

@@ -35,7 +35,7 @@ namespace StoreLogic
 
             if (GetBaseData.UserCs.Rows.Count > 0)
             {
-                vsbWhere.Append(" And Bill.CusGid in ");
+                vsbWhere.Append(" And CusGid in ");
                 vsbWhere.Append(" (Select CusGid From  Sd_CusUsers Where Status='1' and UsersGid=");
                 vsbWhere.Append(BaseOp.Userid); 
                 vsbWhere.Append( ") ");
