@@ -94,7 +94,10 @@ namespace Tests
             Assert.True(auditing.isEend(33, "冲箱单操作"));
             Assert.Equal(1, auditing.isApprove("ReceivableOther", 34));
             Assert.Equal(1, auditing.isApprove("PayableOther", 35));
+            Exec("INSERT INTO ReceivableManageBillAP (BxID) VALUES (35)");
             Assert.Equal(0, auditing.isApprove("PayableManageBill", 35));
+            Exec("INSERT INTO PayableManageBillAP (BxID) VALUES (35)");
+            Assert.Equal(1, auditing.isApprove("PayableManageBill", 35));
             Assert.Equal(1, auditing.ClearRow(33));
             Assert.False(auditing.isEend(33, "冲箱单操作"));
             Assert.Equal("被alice取消", Value("SELECT Status FROM AgtVRImage WHERE TableID=33"));
@@ -120,11 +123,14 @@ namespace Tests
             Exec("INSERT INTO ReceivableManageBill (ID) VALUES (51)");
             Exec("INSERT INTO ReceivableManageBillAP (BxID) VALUES (51)");
             Exec("INSERT INTO PayableManageBill (ID) VALUES (52)");
+            Exec("INSERT INTO PayableManageBillAP (BxID) VALUES (52)");
+            Exec("INSERT INTO ReceivableManageBillAP (BxID) VALUES (52)");
             Exec("INSERT INTO ReceivableManageBill (ID) VALUES (53)");
             Exec("INSERT INTO PayableManageBill (ID) VALUES (54)");
 
             Assert.Equal(2, auditing.MulDel("ReceivableManageBill", 51));
-            Assert.Equal(1, auditing.MulDel("PayableManageBill", 52));
+            Assert.Equal(2, auditing.MulDel("PayableManageBill", 52));
+            Assert.Equal("0|1", Value("SELECT (SELECT COUNT(*) FROM PayableManageBillAP) || '|' || (SELECT COUNT(*) FROM ReceivableManageBillAP)"));
             Assert.Equal(1, auditing.MulDel("ReceivableOther", 53));
             Assert.Equal(1, auditing.MulDel("PayableOther", 54));
             Assert.Equal("0", Value("SELECT COUNT(*) FROM ReceivableManageBill WHERE ID BETWEEN 51 AND 54"));

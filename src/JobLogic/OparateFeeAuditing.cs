@@ -175,7 +175,7 @@ namespace JobLogic
                     sql = "select count(*) cs FROM ReceivableManageBillAP WHERE BxID=" + arg_tableid + " ";
                     break;
                 case ("PayableManageBill"):
-                    sql = "select count(*) cs FROM ReceivableManageBillAP WHERE BxID=" + arg_tableid + " ";
+                    sql = "select count(*) cs FROM PayableManageBillAP WHERE BxID=" + arg_tableid + " ";
                     break;
                 case ("ReceivableOther"):
                     sql = "select count(*) cs FROM ReceivableManageBill WHERE ApproveHgh='1' and ID=" + arg_tableid + " ";
@@ -253,7 +253,7 @@ namespace JobLogic
                     sql = sql + " DELETE  ReceivableManageBill WHERE ID =" + arg_tableid.ToString();
                     break;
                 case ("PayableManageBill"):
-                    sql = "DELETE  ReceivableManageBillAP WHERE BxID =" + arg_tableid.ToString();
+                    sql = "DELETE  PayableManageBillAP WHERE BxID =" + arg_tableid.ToString();
                     sql = sql + " DELETE  PayableManageBill WHERE ID =" + arg_tableid.ToString();
                     break;
                 case ("ReceivableOther"):
