@@ -92,7 +92,7 @@ namespace Tests
             DataSet printed = move.BillPrint(id);
             Assert.Equal("SKU-32", printed.Tables[1].Rows[0]["Item_Code"]);
             Assert.Equal(2, move.UpDataWhs(bill.Tables[0].Rows[0]));
-            Assert.Equal("1", Value("SELECT COUNT(*) FROM td_warehouse_a WHERE Item_Code='SKU-32' AND WHA_ID<>31"));
+            Assert.Equal("1", Value("SELECT COUNT(*) FROM td_warehouse_a WHERE Item_Code='SKU-32' AND WHA_ID<>31 AND WHSMove_Mid=" + id));
             Assert.Equal(2, move.DelBill(id));
             Assert.Equal(0, move.IfExist("MV-1"));
         }

@@ -324,7 +324,7 @@ Select * from td_warehouse_MOVEB where flag_delete=0 and   WHSMove_Mid='{0}'
 
                  }
                     NewRow["WHA_ID"] = TableID;
-                    NewRow["WHSMove_Mid"] = TableID;
+                    NewRow["WHSMove_Mid"] = to["WHSMove_Mid"];
                     NewRow["PickQty"] = to["ReceivedQty"];
                     NewRow["TfmQty"] = to["ReceivedQty"];
                     NewRow["PRODUCTDATE"] = to["ProduceDate"];
