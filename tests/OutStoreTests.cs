@@ -77,10 +77,11 @@ namespace Tests
         public void ApproveSetsTheApproverAndTheDateAndNClearsTheApprover()
         {
             long id = Id(SavedBill("OUT-APP"));
+            BaseOp.Username = "O'Neil";
 
             Assert.Equal(1, store.Approve(id, "Y"));
             DataRow row = store.RetrieveRow(id).Tables[0].Rows[0];
-            Assert.Equal("alice", row["APPROVER"]);
+            Assert.Equal("O'Neil", row["APPROVER"]);
             Assert.Equal(DateTime.Today, Convert.ToDateTime(row["APPROVED"]).Date);
             store.Approve(id, "N");
             Assert.Equal("", Value("SELECT APPROVER FROM T_OM_STORE WHERE STORE_ID=" + id));
@@ -207,6 +208,8 @@ namespace Tests
             DataTable found = store.SelectPd("North", "billno", "SP", 8);
             Assert.Single(found.Rows);
             Assert.Equal(DBNull.Value, found.Rows[0]["CHOOSE"]);
+            Exec("UPDATE Syspara SET ParaValue='N'");
+            Assert.Single(store.SelectPd("North", "billno", "SP", 0).Rows);
 
             DataSet bill = store.AddRow("I");
             DataRow current = bill.Tables[1].NewRow();

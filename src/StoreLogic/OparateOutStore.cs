@@ -105,7 +105,7 @@ namespace StoreLogic
             sql.Append((arg_approve ?? "").Replace("'", "''"));
             sql.Append("',");
             sql.Append("APPROVER='");
-            sql.Append(username);
+            sql.Append((username ?? "").Replace("'", "''"));
             sql.Append("',APPROVED=sysdate where store_id=");
             sql.Append(arg_ID);
             return BaseOp.ExcStr(sql.ToString());

@@ -304,7 +304,7 @@ namespace StoreLogic
             //调用存储过程计算合同库存日数
             //传入参数：客户编码、开始统计日期、结束统计日期
             string ExcStr = "exec Sd_Serv_Org_Fee_hp '" + EscapeSql(arc_csno) + "' ,'" + EscapeSql(arg_bgdate) + "' ,'"
-                + EscapeSql(arg_eddate) + "',1,'" + BaseOp.Orgid.ToString() + "','" + BaseOp.Username
+                + EscapeSql(arg_eddate) + "',1,'" + BaseOp.Orgid.ToString() + "','" + EscapeSql(BaseOp.Username)
                 + "',1,'" + BaseOp.Userid.ToString() + "'";
             BaseOp.ExcStr(ExcStr);
         }
