@@ -110,6 +110,7 @@ namespace Tests
             Exec("INSERT INTO Cur_Customer (CustomerGid, CustomerCode) VALUES (41, 'CD')");
             Exec("INSERT INTO Sd_In_Out_Related (BillNo, CusGid, inbilldate) VALUES ('CD-1', 41, '2026-01-01')");
             Exec("INSERT INTO Sd_In_Out_Related (BillNo, CusGid, inbilldate) VALUES ('CD-2', 41, '2025-01-01')");
+            BaseOp.Username = "O'Neil";
 
             stat.ComputeDaystorageFee("CD", "2026-01-01", "2026-01-31");
 

@@ -59,6 +59,7 @@ namespace BaseClient
                 else if (c == '\'')
                 {
                     while (j < n && !(sql[j] == '\'' && (j + 1 >= n || sql[j + 1] != '\''))) j += sql[j] == '\'' ? 2 : 1;
+                    if (j >= n) throw new InvalidOperationException("Unclosed quotation mark after the character string " + sql.Substring(i));
                     j = Math.Min(j + 1, n);
                 }
                 else if (c == '[' || c == '"')
