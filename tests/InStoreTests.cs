@@ -270,6 +270,8 @@ namespace Tests
 
             Assert.Equal(30, store.StorageQty(941));
             Assert.Equal(26, store.GetCsStorage("9", 4));
+            Assert.Equal(0, store.StorageQty(942));
+            Assert.Equal(-4, store.GetCsStorage("99", 4));
             Assert.Equal(new DateTime(2026, 3, 4), store.GetLastCcountday("9"));
             Assert.Equal(new DateTime(2000, 1, 1), store.GetLastCcountday("99"));
             store.UpdateAlOutPd("T-1");

@@ -972,7 +972,7 @@ namespace StoreLogic
             double actqty = 0;
 
             StringBuilder strSql = new StringBuilder();
-            strSql.Append("SELECT  SUM(Qty) as a  FROM Storage WHERE TrackID=");
+            strSql.Append("SELECT  isnull(SUM(Qty),0) as a  FROM Storage WHERE TrackID=");
             strSql.Append(arg_Trackid);
             ret = BaseOp.ReturnValu(strSql.ToString());
             
@@ -1098,7 +1098,7 @@ namespace StoreLogic
         /// <param name="outqty">导出数量</param>
         public double GetCsStorage(string csid,double outqty)
         {
-            string vstr = BaseOp.ReturnValu(@"SELECT Sum(Storage.Qty) FROM 
+            string vstr = BaseOp.ReturnValu(@"SELECT isnull(Sum(Storage.Qty),0) FROM 
 Storage WHERE ( ( Storage.Csid ) = '"+SqlText(csid)+"' ) AND ( Storage.Orgid ) ="+BaseOp.Orgid.ToString());
             double vdouble = double.Parse(vstr);
             return vdouble - outqty;
