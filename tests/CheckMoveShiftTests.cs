@@ -144,14 +144,21 @@ namespace Tests
         {
             Exec("INSERT INTO whsShift_M (MID, whsShift_Mid, FormId, Orgid, whsfrom, ApproveNum) VALUES (61, 61, 'SL-1', 1, 62, 2)");
             Exec("INSERT INTO whsShift_M (MID, whsShift_Mid, FormId, Orgid) VALUES (63, 63, 'SL-2', 2)");
+            Exec("INSERT INTO whsShift_M (MID, whsShift_Mid, FormId, Orgid, Deptid) VALUES (65, 65, 'SL-3', 2, 3)");
             Exec("INSERT INTO Whs (WhsID, fullname) VALUES (62, 'East')");
             Exec("INSERT INTO WhsInMdlR (mid, Mdlname, formid) VALUES (64, 'Model', 'F-64')");
             Exec("INSERT INTO whsInMdlRP (mid, prodid, unitid, fcargoid, whsid, lotid) VALUES (64, 65, 66, 67, 68, 69)");
             Exec("INSERT INTO wqry (prodid, fcargoid, whsid, lotid, linkunitid, reserveqty) VALUES (65, 67, 68, 69, 66, 8)");
             Exec("INSERT INTO prod (mid, partnumber, partname) VALUES (65, 'P-65', 'Pipe')");
 
-            Assert.Equal(2, shift.RetrieveList(" where whsShift_m.FormId like 'SL-%' ").Rows.Count);
+            Assert.Equal(3, shift.RetrieveList(" where whsShift_m.FormId like 'SL-%' ").Rows.Count);
             Assert.Equal("直接调拨", shift.RetrieveList(" where whsShift_m.FormId = 'SL-2' ").Rows[0]["'调出仓库'"]);
+            BaseOp.Datarang = "全部";
+            Assert.Equal(3, shift.RetrieveList(" where whsShift_m.FormId like 'SL-%' ").Rows.Count);
+            BaseOp.Datarang = "本部门";
+            DataTable dept = shift.RetrieveList(" where whsShift_m.FormId like 'SL-%' ");
+            Assert.Single(dept.Rows);
+            Assert.Equal("SL-3", dept.Rows[0]["单据编码"]);
             BaseOp.Datarang = "本公司";
             DataTable list = shift.RetrieveList(" where whsShift_m.FormId like 'SL-%' ");
             Assert.Single(list.Rows);

@@ -75,17 +75,17 @@ namespace StoreLogic
             StringBuilder Wheresql = new StringBuilder();
             switch (BaseClient.BaseOp.Datarang)
             {
-                case "全部":
+                case "本人":
                     Wheresql.Append(" and whsShift_m.Operatorid = " + BaseClient.BaseOp.Userid.ToString());
                     break;
                 case "本部门":
-                    Wheresql.Append(" and whsShift_m.orgid = " + BaseClient.BaseOp.Orgid.ToString());
+                    Wheresql.Append(" and whsShift_m.deptid = " + BaseClient.BaseOp.Deptid.ToString());
                     break;
                 case "本公司":
                     Wheresql.Append(" and whsShift_m.orgid = " + BaseClient.BaseOp.Orgid.ToString());
                     break;
                 case "公司及下属":
-                    Wheresql.Append(" and whsShift_m.deptid = " + BaseClient.BaseOp.Deptid.ToString());
+                    Wheresql.Append(" and whsShift_m.orgid = " + BaseClient.BaseOp.Orgid.ToString());
                     break;
             }
             return Wheresql.Insert(0, arg_where).ToString();
