@@ -222,7 +222,7 @@ namespace Tests
             Assert.Equal("fragile", current["REMARK"]);
             Assert.Equal(new DateTime(2026, 1, 5), current["INDATE"]);
             Assert.Equal(0, store.AddOutPd(bill.Tables[1], current, 0, lines));
-            Assert.Equal(0, store.AddOutPd(bill.Tables[1], (int)id, lines));
+            Assert.Equal(2, store.AddOutPd(bill.Tables[1], (int)id, lines));
             Assert.Equal(4, bill.Tables[1].Rows.Count);
         }
 

@@ -933,6 +933,7 @@ namespace StoreLogic
                 temprow["STOREDET_ID"] = releid;
                 SetItem(row, temprow);
                 Arg_Table.Rows.Add(temprow);
+                count++;
             }
             return count;
         }
@@ -1070,7 +1071,7 @@ namespace StoreLogic
         /// <param name="arg_csid"></param>
         private void AutoComputeCsDaystorageFee(long arg_csid)
         {
-             BaseOp.ExcStr("Begin Auto_ComputeCsDayStorageFee(" + arg_csid.ToString());
+             BaseOp.ExcStr("Begin Auto_ComputeCsDayStorageFee(" + arg_csid.ToString() + "); End;");
 
         }
         /// <summary>
