@@ -141,7 +141,7 @@ namespace StoreLogic
             arg_table.Columns.Add("CCreatTime", System.Type.GetType("System.DateTime")); //创建时间
             arg_table.Columns.Add("CFeesDetailNo", System.Type.GetType("System.Int64")); //编码
             arg_table.Columns.Add("CSouceModel", System.Type.GetType("System.Int64"));
-            arg_table.Columns.Add("CCarID", System.Type.GetType("System.Int64"));
+            arg_table.Columns.Add("CCarID", System.Type.GetType("System.String"));
             arg_table.Columns.Add("CCarAccountID", System.Type.GetType("System.Int64"));
             arg_table.Columns.Add("CCarPrice", System.Type.GetType("System.Double"));
             arg_table.Columns.Add("CTotalPrice", System.Type.GetType("System.Double"));
