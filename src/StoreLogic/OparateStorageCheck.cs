@@ -240,6 +240,7 @@ namespace StoreLogic
                             vdr["WhsCheck_Mid"] =arg_WhsCheck_Mid;
                     vdr["WhsCheck_Did"] = vMID;
                     Arg_Table.Rows.Add(vdr);
+                    vint++;
                 }
             }
             return vint;

@@ -239,6 +239,7 @@ namespace StoreLogic
                     NewRow["WHSMOVE_BID"] = keyid;
                     SetOutPdItem(dr, NewRow);
                     Arg_Table.Rows.Add(NewRow);
+                    num++;
                 }
 
 

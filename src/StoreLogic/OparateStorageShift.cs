@@ -229,6 +229,7 @@ namespace StoreLogic
                    f_Row["whsShift_Mid"] = arg_whsShift_Mid;
                    f_Row["whsShift_Iid"] = f_Mid;
                    Arg_Table.Rows.Add(f_Row);
+                   nret++;
                 }          
             }
 
