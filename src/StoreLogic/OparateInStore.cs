@@ -305,8 +305,8 @@ namespace StoreLogic
                 Drow["p9"] = arg_row["p9"];
                 Drow["Intype"] = arg_row["Intype"];
                 Drow["TotalWeight"] = arg_row["TotalWeight"];
-                Drow["p6"] = (int)0;
-                Drow["Res"] = (int)0;
+                Drow["p6"] = 0;
+                Drow["Res"] = 0;
                 Drow["p7"] = arg_row["p7"];
                 Drow["p8"] = arg_row["p8"];
                 Drow["Moved"] = arg_row["Moved"];
@@ -445,7 +445,7 @@ namespace StoreLogic
             cRow["res"] = "9254";
             cRow["refitem"] = "9660";
             cRow["Affirm"] = "9678";
-            cRow["advance"] = (int)0;
+            cRow["advance"] = 0;
             if (BaseClient.BaseOp.whs.Rows.Count == 1)
             {
                 cRow["whsid"] = BaseClient.BaseOp.whs.Rows[0]["whsid"];
@@ -485,7 +485,7 @@ namespace StoreLogic
             cRow["SAccount"] = "9670";
             cRow["res"] = "9254";
             cRow["Affirm"] = "9678";
-            cRow["advance"] = (int)0;
+            cRow["advance"] = 0;
             if (BaseClient.BaseOp.whs.Rows.Count == 1)
             {
                 cRow["whsid"] = BaseClient.BaseOp.whs.Rows[0]["whsid"];
@@ -832,8 +832,8 @@ namespace StoreLogic
             Arg_ToRow["TotalWeight"] = Arg_FromRow["TotalWeight"];
             Arg_ToRow["TotalCube"] = Arg_FromRow["TotalCube"];
             Arg_ToRow["Totalqty"] = Arg_FromRow["Totalqty"];
-            Arg_ToRow["p6"] = (int)0;
-            Arg_ToRow["Res"] = (int)0;
+            Arg_ToRow["p6"] = 0;
+            Arg_ToRow["Res"] = 0;
             Arg_ToRow["Status"] = "D";
             Arg_ToRow["p7"] = Arg_FromRow["p7"];
             Arg_ToRow["p8"] = Arg_FromRow["p8"];
@@ -842,7 +842,7 @@ namespace StoreLogic
             Arg_ToRow["Advance"] = Arg_FromRow["Advance"];
             Arg_ToRow["notes"] = Arg_FromRow["notes"];
             Arg_ToRow["affirm"] = Arg_FromRow["affirm"];
-            Arg_ToRow["MinusPercent"] = (int)0;
+            Arg_ToRow["MinusPercent"] = 0;
             Arg_ToRow["LineNO"] = Arg_ToRow["LineNO"];
         }
 
@@ -868,8 +868,8 @@ namespace StoreLogic
                     ipRow["StoreProgram_ChangeLogid"] = vid;
                     ipRow["Storedetailid"] = vid;
                     ipRow["LineNO"] = 1;
-                    ipRow["p6"] = (int)0;
-                    ipRow["Res"] = (int)0;
+                    ipRow["p6"] = 0;
+                    ipRow["Res"] = 0;
                     this.SetItem(SRow, ipRow);
                     Arg_Table.Rows.InsertAt(ipRow, Arg_index + F);
                 }

@@ -68,7 +68,7 @@ namespace StoreLogic
 
             DataSet Arg_Set = BaseOp.ReturnDataSet(strSql.ToString());
             DataRow nr = Arg_Set.Tables[0].NewRow();
-            keyid = BaseOp.GetTableId("TD_WAREHOUSE_MOVEM"); ;
+            keyid = BaseOp.GetTableId("TD_WAREHOUSE_MOVEM");
             nr["WHSMove_Mid"] = keyid;
             nr["Flag_delete"] = 0;
             nr["orgid"] = BaseOp.Orgid;

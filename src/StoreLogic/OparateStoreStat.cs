@@ -213,7 +213,7 @@ namespace StoreLogic
             if (fpispayed == "1")
             {
                 sqlStr = "and billdate between '2013-06-01' and getdate() and Bill.status in ('1') and AMountcal in('1') and pdstat='0'"
-                    + " and ifpay in('1') and Ifspayed in('1') and category in('1','0') " + Arg_where; ;
+                    + " and ifpay in('1') and Ifspayed in('1') and category in('1','0') " + Arg_where;
             }
             else
             {
