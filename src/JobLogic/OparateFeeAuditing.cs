@@ -92,8 +92,7 @@ namespace JobLogic
             with1.Append(" Inner Join GTMAIN AS GA ON H.TrackID = GA.TrackID  ");
             with1.Append(" inner join PayableManageBill AM on H.BllNo=AM.BllNo ");
             with1.Append(" where 1=1 " + CreateWhere("") + " and H.Bllflag='1' and H.Bchflag<>'3' and H.VoidFlag='{0}' ");
-            DataSet tmpds = BaseClient.BaseOp.ReturnDataSet(with1.ToString().Replace("{0}", "0"));
-            return tmpds;
+            return BaseClient.BaseOp.ReturnDataSet(with1.ToString().Replace("{0}", "0"));
         }
         #endregion
 
@@ -127,9 +126,7 @@ namespace JobLogic
                     with.Append("");
                     break;
             }
-            DataSet tmpds = new DataSet();
-            tmpds = BaseClient.BaseOp.ReturnDataSet(with.ToString().Replace("{0}", "0"));
-            return tmpds;
+            return BaseClient.BaseOp.ReturnDataSet(with.ToString().Replace("{0}", "0"));
         }
         #endregion
 
@@ -271,8 +268,7 @@ namespace JobLogic
 
         public int ClearRow(long arg_tableid)
         {
-            string sql = "";
-            sql = " update AgtVRImage set Status='被" + EscapeSql(BaseClient.BaseOp.Username) + "取消',Note='',SubTime='' WHERE CredenceType='冲箱单操作' AND TableID=" + arg_tableid;
+            string sql = " update AgtVRImage set Status='被" + EscapeSql(BaseClient.BaseOp.Username) + "取消',Note='',SubTime='' WHERE CredenceType='冲箱单操作' AND TableID=" + arg_tableid;
             return BaseClient.BaseOp.ExcSql(sql);
         }
         #endregion

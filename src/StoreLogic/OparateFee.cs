@@ -120,9 +120,8 @@ namespace StoreLogic
         }
         public int SaveFeeData(DataTable Arg_table)
         {
-            string sql = "";
             int result = 0;
-            sql = BaseOp.ReturnSaveSql(Arg_table, "zt_retailfee", "CFeesDetailNo");
+            string sql = BaseOp.ReturnSaveSql(Arg_table, "zt_retailfee", "CFeesDetailNo");
             if (sql.Length > 0)
             {
                 result = BaseOp.ExcSql(sql);

@@ -657,9 +657,7 @@ namespace StoreLogic
             strSql.Append(" AND OSType='9582' ");
 
 
-            System.Data.DataSet Datas = new System.Data.DataSet();
-            Datas = BaseOp.ReturnDataSet(strSql.ToString());
-            return Datas;
+            return BaseOp.ReturnDataSet(strSql.ToString());
         }
 
         /// <summary>
@@ -683,9 +681,7 @@ namespace StoreLogic
             strSql.Append(Arg_StoreID);
             strSql.Append(" ");
 
-            System.Data.DataSet Datas = new System.Data.DataSet();
-            Datas = BaseOp.ReturnDataSet(strSql.ToString());
-            return Datas;
+            return BaseOp.ReturnDataSet(strSql.ToString());
         }
 
 
@@ -695,8 +691,7 @@ namespace StoreLogic
             strSql.Append("SELECT  COUNT(*) FROM Storage WHERE StoreID=");
             strSql.Append(arg_StoreID);
             strSql.Append(" ");
-            string Dr = BaseOp.ReturnValu(strSql.ToString());
-            if (int.Parse(Dr) > 0)
+            if (int.Parse(BaseOp.ReturnValu(strSql.ToString())) > 0)
             {
                 return "U";
             }
@@ -956,9 +951,7 @@ namespace StoreLogic
         //查询更改料号
         public DataTable CsChanged(string Arg_Csno)
         {
-            DataTable Dtable = null;
-            Dtable = BaseOp.ReturnDataTable("SELECT CSid AS ID,Csno AS Code,Csname AS Descripton FROM CS WHERE Csno='" + SqlText(Arg_Csno) + "'");
-            return Dtable;
+            return BaseOp.ReturnDataTable("SELECT CSid AS ID,Csno AS Code,Csname AS Descripton FROM CS WHERE Csno='" + SqlText(Arg_Csno) + "'");
         }
 
         /// <summary>
@@ -968,16 +961,10 @@ namespace StoreLogic
         public double StorageQty(long arg_Trackid)
         {
 
-            string ret = "";
-            double actqty = 0;
-
             StringBuilder strSql = new StringBuilder();
             strSql.Append("SELECT  isnull(SUM(Qty),0) as a  FROM Storage WHERE TrackID=");
             strSql.Append(arg_Trackid);
-            ret = BaseOp.ReturnValu(strSql.ToString());
-            
-            actqty = System.Convert.ToDouble(ret);
-            return actqty;
+            return System.Convert.ToDouble(BaseOp.ReturnValu(strSql.ToString()));
         }
 
         /// <summary>
@@ -1044,9 +1031,7 @@ namespace StoreLogic
                 
             }
 
-            System.Data.DataSet Datas = new System.Data.DataSet();
-            Datas = BaseOp.ReturnDataSet(mtype + dtype );
-            return Datas;
+            return BaseOp.ReturnDataSet(mtype + dtype );
         }
 
         /// <summary>
@@ -1100,8 +1085,7 @@ namespace StoreLogic
         {
             string vstr = BaseOp.ReturnValu(@"SELECT isnull(Sum(Storage.Qty),0) FROM 
 Storage WHERE ( ( Storage.Csid ) = '"+SqlText(csid)+"' ) AND ( Storage.Orgid ) ="+BaseOp.Orgid.ToString());
-            double vdouble = double.Parse(vstr);
-            return vdouble - outqty;
+            return double.Parse(vstr) - outqty;
         }
         
     }

@@ -657,9 +657,7 @@ namespace StoreLogic
             sql.Append("Select * From T_OM_STOREFEEDETAIL where  INSID=");
             sql.Append(Arg_StoreID);
             sql.Append(";");
-            DataSet myDataSet = new DataSet();
-            myDataSet = BaseOp.ReturnDataSet(sql.ToString());
-            return myDataSet;
+            return BaseOp.ReturnDataSet(sql.ToString());
         }
         /// <summary>
         /// 判断能否删除
@@ -672,8 +670,7 @@ namespace StoreLogic
             sql.Append("select count(*) from  (select STORET_ID from T_OM_OUTSTOREDETAIL where (MBQTY>0 or MFQTY>0 or MOQTY>0 ) and STORET_ID in(select STORET_ID from  T_OM_OUTSTOREDETAIL  where STORE_ID=");
             sql.Append(arg_StoreID);
             sql.Append(")) a");
-            string arg_value = BaseOp.ReturnValu(sql.ToString());
-            if (int.Parse(arg_value) > 0)
+            if (int.Parse(BaseOp.ReturnValu(sql.ToString())) > 0)
             {
                 return "该单已被拣货单使用，不能删除";
             }
@@ -1115,14 +1112,10 @@ namespace StoreLogic
         /// <returns></returns>
         public double StorageQty(long arg_Trackid)
         {
-            string retStr = "0";
-            double val = 0;
             StringBuilder sql = new StringBuilder();
             sql.Append(" select count(*) from T_OM_STOREDETAIL  where TRACKID=");
             sql.Append(arg_Trackid);
-            retStr = BaseOp.ReturnValu(sql.ToString());
-            val = Convert.ToDouble(retStr);
-            return val;
+            return Convert.ToDouble(BaseOp.ReturnValu(sql.ToString()));
 
         }
         /// <summary>
@@ -1132,15 +1125,11 @@ namespace StoreLogic
         /// <returns></returns>
         public double AffirmQty(string pre_id)
         {
-            string retStr = "0";
-            double val = 0;
             StringBuilder sql = new StringBuilder();
             sql.Append(" select count(*) from T_OM_STORE  where PRE_ID=");
             sql.Append(long.Parse(pre_id));
             sql.Append(" and remark1='Y'");
-            retStr = BaseOp.ReturnValu(sql.ToString());
-            val = Convert.ToDouble(retStr);
-            return val;
+            return Convert.ToDouble(BaseOp.ReturnValu(sql.ToString()));
 
         }
         /// <summary>
@@ -1266,9 +1255,7 @@ namespace StoreLogic
                 arg_sql2 = "select * from V_Export_T_OM_OUTSTORE where outstore_id=" + Arg_StoreID.ToString() + " order by storedet_id; ";
             }
 
-            DataSet myDataSet = new DataSet();
-            myDataSet = BaseOp.ReturnDataSet(arg_sql1 + arg_sql2);
-            return myDataSet;
+            return BaseOp.ReturnDataSet(arg_sql1 + arg_sql2);
         }
 
         /// <summary>
@@ -1339,9 +1326,7 @@ namespace StoreLogic
             sql.Append("Select * From T_OM_SPLITWORKSHEET where  STORE_ID=");
             sql.Append(Arg_StoreID);
             sql.Append(" order by  SPLITSHEET_ID;");
-            DataSet myDataSet = new DataSet();
-            myDataSet = BaseOp.ReturnDataSet(sql.ToString());
-            return myDataSet;
+            return BaseOp.ReturnDataSet(sql.ToString());
         }
         /// <summary>
         /// 保存单据

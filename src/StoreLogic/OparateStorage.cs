@@ -157,8 +157,7 @@ namespace StoreLogic
             StringBuilder sqlstr = new StringBuilder();
             sqlstr.Append("UPDATE HOUTRACK set [Weight]=({1})");
             sqlstr.Append(" WHERE Trackid='{0}'");
-            int state = BaseClient.BaseOp.ExcSql(string.Format(sqlstr.ToString(), EscapeSql(trackid), SqlNumber(netweight)));
-            return state;
+            return BaseClient.BaseOp.ExcSql(string.Format(sqlstr.ToString(), EscapeSql(trackid), SqlNumber(netweight)));
         }
         #endregion
 
@@ -168,8 +167,7 @@ namespace StoreLogic
             StringBuilder sqlstr = new StringBuilder();
             sqlstr.Append("UPDATE HOUTRACK set [Vol]={1} ");
             sqlstr.Append(" WHERE Trackid='{0}'");
-            int state = BaseClient.BaseOp.ExcSql(string.Format(sqlstr.ToString(), EscapeSql(trackid), SqlNumber(vol)));
-            return state;
+            return BaseClient.BaseOp.ExcSql(string.Format(sqlstr.ToString(), EscapeSql(trackid), SqlNumber(vol)));
         }
         #endregion
 

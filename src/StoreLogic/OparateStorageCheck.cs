@@ -129,7 +129,6 @@ namespace StoreLogic
         /// </summary>
         public DataSet RetrieveRow(long Arg_WhsCheck_MID)
         {
-            string vindex = "PdCode";
             StringBuilder vsbsql = new StringBuilder();
             vsbsql.Append(@"SELECT * FROM VW_Sd_WhsCheck_M");
             vsbsql.Append(@" WHERE WhsCheck_Mid=");
@@ -137,10 +136,8 @@ namespace StoreLogic
             vsbsql.Append(@" SELECT * FROM Sd_WhsCheck_D");
             vsbsql.Append(@" WHERE WhsCheck_Mid=");
             vsbsql.Append(Arg_WhsCheck_MID);
-            vsbsql.Append(@" order by " + vindex + "");
-            DataSet set1 = new DataSet();
-            set1 = BaseOp.ReturnDataSet(vsbsql.ToString());
-            return set1;
+            vsbsql.Append(@" order by PdCode");
+            return BaseOp.ReturnDataSet(vsbsql.ToString());
         }
         #endregion
 
@@ -150,7 +147,6 @@ namespace StoreLogic
         /// </summary>
         public int DelBill(long arg_WhsCheck_Mid)
         {
-            int vint;
             //删除表体数据
             StringBuilder vsbsql = new StringBuilder();
             vsbsql.Append(@"delete  FROM Sd_WhsCheck_D");
@@ -160,8 +156,7 @@ namespace StoreLogic
             vsbsql.Append(@" delete  FROM Sd_WhsCheck_M");
             vsbsql.Append(@" WHERE WhsCheck_Mid=");
             vsbsql.Append(arg_WhsCheck_Mid);
-            vint = BaseOp.ExcSql(vsbsql.ToString());
-            return vint;
+            return BaseOp.ExcSql(vsbsql.ToString());
         }
         /// <summary>
         /// 保存表头数据

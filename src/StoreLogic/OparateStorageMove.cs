@@ -149,23 +149,18 @@ namespace StoreLogic
             strSql.Append(@";select * from TD_WAREHOUSE_MOVEB        where Flag_delete=0 and WHSMove_Mid=");
             strSql.Append(Arg_whsmove_MID);
             strSql.Append(@" order by No");
-            DataSet ds = new DataSet();
-            ds = BaseOp.ReturnDataSet(strSql.ToString());
-            return ds;
+            return BaseOp.ReturnDataSet(strSql.ToString());
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int DelBill(long arg_whsmove_Mid)
         {
-            int num;
             StringBuilder strSql = new StringBuilder();
             strSql.Append(@"update TD_WAREHOUSE_MOVEM       set Flag_delete=1 where WHSMove_Mid=");
             strSql.Append(arg_whsmove_Mid);
             strSql.Append(@" update TD_WAREHOUSE_MOVEB       set Flag_delete=1 where WHSMove_Mid=");
             strSql.Append(arg_whsmove_Mid);
-            num = BaseOp.ExcSql(strSql.ToString());
-
-            return num;
+            return BaseOp.ExcSql(strSql.ToString());
         }
 
 
@@ -320,8 +315,7 @@ Select * from td_warehouse_MOVEB where flag_delete=0 and   WHSMove_Mid='{0}'
 
                  foreach (DataColumn c in dtb.Columns)
                  {
-                    string sss = c.ColumnName;
-                     NewRow[sss] = to[sss];
+                     NewRow[c.ColumnName] = to[c.ColumnName];
 
                  }
                     NewRow["WHA_ID"] = TableID;

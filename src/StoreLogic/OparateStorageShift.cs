@@ -135,10 +135,8 @@ namespace StoreLogic
             sb.Append("  where whsShift_I.whsShift_Mid in (" + Arg_whsShift_MID);
             sb.Append(")");
       
-            DataSet ds = new DataSet();
            
-            ds = BaseClient.BaseOp.ReturnDataSet(sb.ToString());
-            return ds;
+            return BaseClient.BaseOp.ReturnDataSet(sb.ToString());
         }
 
         ///  <summary>
@@ -146,8 +144,6 @@ namespace StoreLogic
         ///  </summary>
         public int DelBill(Int64 arg_whsShift_Mid)
         {
-            int f_ret;
-
             StringBuilder sb = new StringBuilder();
 
             sb.Append(" delete From whsShift_I");
@@ -157,9 +153,7 @@ namespace StoreLogic
             sb.Append(" where whsShift_M.whsShift_Mid = " + arg_whsShift_Mid);
 
 
-            f_ret = BaseClient.BaseOp.ExcSql(sb.ToString());
-
-            return f_ret;
+            return BaseClient.BaseOp.ExcSql(sb.ToString());
 
         }
         /// <summary>
@@ -268,10 +262,7 @@ namespace StoreLogic
 
         public int UpDataWhs(Int64 arg_whsShift_Mid)
         { 
-            string  StrSql = "";
-
-
-            StrSql = "exec SpWHSBillVoid @BillType='WHS3',@MID='{0}'";
+            string  StrSql = "exec SpWHSBillVoid @BillType='WHS3',@MID='{0}'";
 
             StrSql = string.Format(StrSql, arg_whsShift_Mid);
 
