@@ -16,126 +16,126 @@ namespace JobLogic
         private string CreateWhere(string arg_where)
         {
 
-            StringBuilder with1 = new StringBuilder("");
+            StringBuilder sbWhere = new StringBuilder("");
             switch (BaseClient.BaseOp.Datarang)
             {
                 case "0":
-                    with1.Append(" and H.Userid = " + BaseClient.BaseOp.Userid);
+                    sbWhere.Append(" and H.Userid = " + BaseClient.BaseOp.Userid);
                     break;
                 case "1":
-                    with1.Append(" and H.Orgid = " + BaseClient.BaseOp.Orgid);
+                    sbWhere.Append(" and H.Orgid = " + BaseClient.BaseOp.Orgid);
                     break;
                 case "2":
-                    with1.Append(" and H.Orgid = " + BaseClient.BaseOp.Orgid);
+                    sbWhere.Append(" and H.Orgid = " + BaseClient.BaseOp.Orgid);
                     break;
                 case "3":
-                    with1.Append(" and H.Deptid = " + BaseClient.BaseOp.Deptid);
+                    sbWhere.Append(" and H.Deptid = " + BaseClient.BaseOp.Deptid);
                     break;
                 default:
                     break;
             }
             if (BaseClient.GetBaseData.UserCs.Rows.Count > 0)
             {
-                with1.Append(" and H.CarrierID in(select C.CarrierID FROM SYUSERCS C  WHERE C.Userid=" + BaseClient.BaseOp.Userid + ")");
+                sbWhere.Append(" and H.CarrierID in(select C.CarrierID FROM SYUSERCS C  WHERE C.Userid=" + BaseClient.BaseOp.Userid + ")");
             }
             if (BaseClient.GetBaseData.UserPort.Rows.Count > 0)
             {
-                with1.Append(" and GA.UPort in(select C.Port FROM SYUSERPORT C  WHERE C.Userid=" + BaseClient.BaseOp.Userid + ")");
+                sbWhere.Append(" and GA.UPort in(select C.Port FROM SYUSERPORT C  WHERE C.Userid=" + BaseClient.BaseOp.Userid + ")");
             }
             if (BaseClient.GetBaseData.UserStoretype.Rows.Count > 0)
             {
-                with1.Append(" and H.Storetype in(select C.Storetype FROM SYUSERSTORETYPE C  WHERE C.Userid=" + BaseClient.BaseOp.Userid + ")");
+                sbWhere.Append(" and H.Storetype in(select C.Storetype FROM SYUSERSTORETYPE C  WHERE C.Userid=" + BaseClient.BaseOp.Userid + ")");
             }
 
-            return with1.Insert(0, arg_where).ToString();
+            return sbWhere.Insert(0, arg_where).ToString();
         }
         #endregion
 
         #region >>生成SQL WHERE数据权限
         private string DatarangWhere(string arg_where)
         {
-            StringBuilder with1 = new StringBuilder("");
+            StringBuilder sbWhere = new StringBuilder("");
             switch (BaseClient.BaseOp.Datarang)
             {
                 case "0":
-                    with1.Append(" and H.Userid = " + BaseClient.BaseOp.Userid);
+                    sbWhere.Append(" and H.Userid = " + BaseClient.BaseOp.Userid);
                     break;
                 case "1":
-                    with1.Append(" and H.Orgid = " + BaseClient.BaseOp.Orgid);
+                    sbWhere.Append(" and H.Orgid = " + BaseClient.BaseOp.Orgid);
                     break;
                 case "2":
-                    with1.Append(" and H.Orgid = " + BaseClient.BaseOp.Orgid);
+                    sbWhere.Append(" and H.Orgid = " + BaseClient.BaseOp.Orgid);
                     break;
                 case "3":
-                    with1.Append(" and H.Deptid = " + BaseClient.BaseOp.Deptid);
+                    sbWhere.Append(" and H.Deptid = " + BaseClient.BaseOp.Deptid);
                     break;
                 default:
                     break;
             }
-            return with1.Insert(0, arg_where).ToString();
+            return sbWhere.Insert(0, arg_where).ToString();
         }
         #endregion
 
         #region>>检索SQL语句
         public DataSet RetrieveRow()
         {
-            StringBuilder with1 = new StringBuilder();
+            StringBuilder sb = new StringBuilder();
 
-            with1.Append(" select '应收费用' Cost,Sum(AM.RecAmount) as Amount,Sum(AM.RecAmount)  TotalAmount, ");
-            with1.Append(" 0 Approved,0 NotApproved,0 isApproved,0 No,'' tabname from ReceivableManageBill H  ");
-            with1.Append(" Inner Join GTMAIN AS GA ON H.TrackID = GA.TrackID  ");
-            with1.Append(" inner join ReceivableManageBill AM on H.BllNo=AM.BllNo ");
-            with1.Append(" where 1=1 " + CreateWhere("") + " and H.Bllflag='1' and H.Bchflag<>'3' and H.VoidFlag='{0}' ");
-            with1.Append(" union all ");
-            with1.Append(" select '应付费用' Cost,Sum(AM.PayAmount) Amount,Sum(AM.PayAmount) as TotalAmount, ");
-            with1.Append(" 0 Approved,0 NotApproved,0 isApproved,0 No,'' tabname from PayableManageBill H  ");
-            with1.Append(" Inner Join GTMAIN AS GA ON H.TrackID = GA.TrackID  ");
-            with1.Append(" inner join PayableManageBill AM on H.BllNo=AM.BllNo ");
-            with1.Append(" where 1=1 " + CreateWhere("") + " and H.Bllflag='1' and H.Bchflag<>'3' and H.VoidFlag='{0}' ");
-            return BaseClient.BaseOp.ReturnDataSet(with1.ToString().Replace("{0}", "0"));
+            sb.Append(" select '应收费用' Cost,Sum(AM.RecAmount) as Amount,Sum(AM.RecAmount)  TotalAmount, ");
+            sb.Append(" 0 Approved,0 NotApproved,0 isApproved,0 No,'' tabname from ReceivableManageBill H  ");
+            sb.Append(" Inner Join GTMAIN AS GA ON H.TrackID = GA.TrackID  ");
+            sb.Append(" inner join ReceivableManageBill AM on H.BllNo=AM.BllNo ");
+            sb.Append(" where 1=1 " + CreateWhere("") + " and H.Bllflag='1' and H.Bchflag<>'3' and H.VoidFlag='{0}' ");
+            sb.Append(" union all ");
+            sb.Append(" select '应付费用' Cost,Sum(AM.PayAmount) Amount,Sum(AM.PayAmount) as TotalAmount, ");
+            sb.Append(" 0 Approved,0 NotApproved,0 isApproved,0 No,'' tabname from PayableManageBill H  ");
+            sb.Append(" Inner Join GTMAIN AS GA ON H.TrackID = GA.TrackID  ");
+            sb.Append(" inner join PayableManageBill AM on H.BllNo=AM.BllNo ");
+            sb.Append(" where 1=1 " + CreateWhere("") + " and H.Bllflag='1' and H.Bchflag<>'3' and H.VoidFlag='{0}' ");
+            return BaseClient.BaseOp.ReturnDataSet(sb.ToString().Replace("{0}", "0"));
         }
         #endregion
 
         #region >>根据Form提交检索SQL
         public DataSet RetrieveRow(string arg_tabname, string arg_where)
         {
-            StringBuilder with = new StringBuilder("");
+            StringBuilder sb = new StringBuilder("");
             switch (arg_tabname)
             {
                 case ("ReceivableManageBill"):
-                    with.Append(" select H.ID,'应收费用' Cost, H.TrackID,H.ShipName,H.VoyNo,GA.UPort Port,GA.DPort Pod,H.CarrierID,  ");
-                    with.Append(" H.Bllflag,H.VoidFlag,H.Chkflag,H.No,'ReceivableManageBill' tabname,H.Exrate, ");
-                    with.Append(" AM.RecAmount Amount ");
-                    with.Append("  from ReceivableManageBill H  ");
-                    with.Append(" Inner Join GTMAIN AS GA ON H.TrackID = GA.TrackID  ");
-                    with.Append(" inner join ReceivableManageBill AM on H.BllNo=AM.BllNo   ");
-                    with.Append(CreateWhere(arg_where));
-                    with.Append(" and H.Bllflag='1' and H.Bchflag<>'3' and H.VoidFlag='{0}' ");
+                    sb.Append(" select H.ID,'应收费用' Cost, H.TrackID,H.ShipName,H.VoyNo,GA.UPort Port,GA.DPort Pod,H.CarrierID,  ");
+                    sb.Append(" H.Bllflag,H.VoidFlag,H.Chkflag,H.No,'ReceivableManageBill' tabname,H.Exrate, ");
+                    sb.Append(" AM.RecAmount Amount ");
+                    sb.Append("  from ReceivableManageBill H  ");
+                    sb.Append(" Inner Join GTMAIN AS GA ON H.TrackID = GA.TrackID  ");
+                    sb.Append(" inner join ReceivableManageBill AM on H.BllNo=AM.BllNo   ");
+                    sb.Append(CreateWhere(arg_where));
+                    sb.Append(" and H.Bllflag='1' and H.Bchflag<>'3' and H.VoidFlag='{0}' ");
                     break;
                 case ("PayableManageBill"):
-                    with.Append(" select H.ID,'应付费用' Cost, H.TrackID,H.ShipName,H.VoyNo,GA.UPort Port,GA.DPort Pod,H.CarrierID,  ");
-                    with.Append(" H.Bllflag,H.VoidFlag,H.Chkflag,H.No,'PayableManageBill' tabname,H.Exrate, ");
-                    with.Append(" AM.PayAmount Amount ");
-                    with.Append("  from PayableManageBill H  ");
-                    with.Append(" Inner Join GTMAIN AS GA ON H.TrackID = GA.TrackID  ");
-                    with.Append(" inner join PayableManageBill AM on H.BllNo=AM.BllNo   ");
-                    with.Append(CreateWhere(arg_where));
-                    with.Append(" and H.Bllflag='1' and H.Bchflag<>'3' and H.VoidFlag='{0}' ");
+                    sb.Append(" select H.ID,'应付费用' Cost, H.TrackID,H.ShipName,H.VoyNo,GA.UPort Port,GA.DPort Pod,H.CarrierID,  ");
+                    sb.Append(" H.Bllflag,H.VoidFlag,H.Chkflag,H.No,'PayableManageBill' tabname,H.Exrate, ");
+                    sb.Append(" AM.PayAmount Amount ");
+                    sb.Append("  from PayableManageBill H  ");
+                    sb.Append(" Inner Join GTMAIN AS GA ON H.TrackID = GA.TrackID  ");
+                    sb.Append(" inner join PayableManageBill AM on H.BllNo=AM.BllNo   ");
+                    sb.Append(CreateWhere(arg_where));
+                    sb.Append(" and H.Bllflag='1' and H.Bchflag<>'3' and H.VoidFlag='{0}' ");
                     break;
                 default:
-                    with.Append("");
+                    sb.Append("");
                     break;
             }
-            return BaseClient.BaseOp.ReturnDataSet(with.ToString().Replace("{0}", "0"));
+            return BaseClient.BaseOp.ReturnDataSet(sb.ToString().Replace("{0}", "0"));
         }
         #endregion
 
         #region>>审核Form和行是否审批checkBox事先选中
         public bool HasActiveRecord(long arg_tableid)//实况是否审批
         {
-            int ss = int.Parse(BaseClient.BaseOp.ReturnValu("select count(*) FROM ChkSheet WHERE BllType ='出重车' and TableID ='" + arg_tableid + "'"));
+            int count = int.Parse(BaseClient.BaseOp.ReturnValu("select count(*) FROM ChkSheet WHERE BllType ='出重车' and TableID ='" + arg_tableid + "'"));
 
-            if (ss > 0)
+            if (count > 0)
             {
                 return true;
             }
@@ -145,9 +145,9 @@ namespace JobLogic
         public bool HasMatchingEntry(long arg_tableid)//出重车是否审批
         {
             string sql = "select count(*) FROM ChkSheet WHERE BllType ='箱态' and TableID =" + arg_tableid;
-            int ss = int.Parse(BaseClient.BaseOp.ReturnValu(sql));
+            int count = int.Parse(BaseClient.BaseOp.ReturnValu(sql));
 
-            if (ss > 0)
+            if (count > 0)
             {
                 return true;
             }
@@ -156,8 +156,8 @@ namespace JobLogic
 
         public bool isEend(long arg_tableid, string arg_Credencetype)//EVENT结束
         {
-            int ss = int.Parse(BaseClient.BaseOp.ReturnValu("select count(*) FROM AgtVRImage WHERE TableID = " + arg_tableid + " AND CredenceType = '" + EscapeSql(arg_Credencetype) + "' AND Status='结束' "));
-            if (ss > 0)
+            int count = int.Parse(BaseClient.BaseOp.ReturnValu("select count(*) FROM AgtVRImage WHERE TableID = " + arg_tableid + " AND CredenceType = '" + EscapeSql(arg_Credencetype) + "' AND Status='结束' "));
+            if (count > 0)
             {
                 return true;
             }

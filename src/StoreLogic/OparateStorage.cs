@@ -22,48 +22,48 @@ namespace StoreLogic
         private string CreateWhere(string arg_where)
         {
 
-            StringBuilder with1 = new StringBuilder("");
+            StringBuilder sbWhere = new StringBuilder("");
             switch (BaseClient.BaseOp.Datarang)
             {
                 case "0":
-                    with1.Append(" and G.Userid = ");
-                    with1.Append(BaseClient.BaseOp.Userid);
+                    sbWhere.Append(" and G.Userid = ");
+                    sbWhere.Append(BaseClient.BaseOp.Userid);
                     break;
                 case "1":
-                    with1.Append(" and G.Orgid = ");
-                    with1.Append(BaseClient.BaseOp.Orgid);
+                    sbWhere.Append(" and G.Orgid = ");
+                    sbWhere.Append(BaseClient.BaseOp.Orgid);
                     break;
                 case "2":
-                    with1.Append(" and G.Orgid = ");
-                    with1.Append(BaseClient.BaseOp.Orgid);
+                    sbWhere.Append(" and G.Orgid = ");
+                    sbWhere.Append(BaseClient.BaseOp.Orgid);
                     break;
                 case "3":
-                    with1.Append(" and G.Deptid = ");
-                    with1.Append(BaseClient.BaseOp.Deptid);
+                    sbWhere.Append(" and G.Deptid = ");
+                    sbWhere.Append(BaseClient.BaseOp.Deptid);
                     break;
                 default:
                     break;
             }
             if (BaseClient.GetBaseData.UserCs.Rows.Count > 0)
             {
-                with1.Append(" and G.CarrierCode in(select C.CarrierID FROM SYUSERCS C  WHERE C.Userid=");
-                with1.Append(BaseClient.BaseOp.Userid);
-                with1.Append(")");
+                sbWhere.Append(" and G.CarrierCode in(select C.CarrierID FROM SYUSERCS C  WHERE C.Userid=");
+                sbWhere.Append(BaseClient.BaseOp.Userid);
+                sbWhere.Append(")");
             }
             if (BaseClient.GetBaseData.UserWhs.Rows.Count > 0)
             {
-                with1.Append(" and G.StationCode in(select C.Station FROM SYUSERSTATION C   WHERE C.Userid=");
-                with1.Append(BaseClient.BaseOp.Userid);
-                with1.Append(")");
+                sbWhere.Append(" and G.StationCode in(select C.Station FROM SYUSERSTATION C   WHERE C.Userid=");
+                sbWhere.Append(BaseClient.BaseOp.Userid);
+                sbWhere.Append(")");
             }
             if (BaseClient.GetBaseData.UserStoretype.Rows.Count > 0)
             {
-                with1.Append(" and G.StorageType in(select C.Storetype FROM SYUSERSTORETYPE C  WHERE C.Userid=");
-                with1.Append(BaseClient.BaseOp.Userid);
-                with1.Append(")");
+                sbWhere.Append(" and G.StorageType in(select C.Storetype FROM SYUSERSTORETYPE C  WHERE C.Userid=");
+                sbWhere.Append(BaseClient.BaseOp.Userid);
+                sbWhere.Append(")");
             }
 
-            return with1.Insert(0, arg_where).ToString();
+            return sbWhere.Insert(0, arg_where).ToString();
         }
         #endregion
 
