@@ -25,7 +25,7 @@ namespace StoreLogic
             {
                 string feeid = dr["CFeesNameNo"].ToString();
                 string feename = dr["CFeesName"].ToString();
-                string isdefauit = dr["CIsDefault"].ToString();
+                string isdefault = dr["CIsDefault"].ToString();
                 string celrule = dr["CELRule"].ToString();
 
                 if (!celrule.Contains("@H"))
@@ -36,8 +36,8 @@ namespace StoreLogic
                         decimal famt = amttable.Rows[0]["CFactAmt"] == DBNull.Value ? 0 : decimal.Parse(amttable.Rows[0]["CFactAmt"].ToString());
                         if (famt > 0)
                         {
-                            DataTable tabale = IsExistSFeeName(storeid, csid, feeid, feetype);
-                            if (tabale.Rows.Count == 0)
+                            DataTable savedfee = IsExistSFeeName(storeid, csid, feeid, feetype);
+                            if (savedfee.Rows.Count == 0)
                             {
                                 string sql = AES.AESDecrypt("zt1NTggrgX8j7vTDcecodBY7X4JzCK7C") + storeid;
                                 DataTable table = BaseOp.ReturnDataTable(sql);
@@ -58,7 +58,7 @@ namespace StoreLogic
                                 saverow["CBilling"] = amttable.Rows[0]["CBilling"];
                                 saverow["CDifferPrice"] = amttable.Rows[0]["CDifferPrice"];
                                 saverow["CCarID"] = feename;
-                                saverow["CAccID"] = isdefauit;
+                                saverow["CAccID"] = isdefault;
                                 saverow["CStoreDetailNo"] = storeid;
                                 saverow["CDiscountAmt"] = 0;
                                 saverow["CPlaygTypeSign"] = feetype;
@@ -83,8 +83,8 @@ namespace StoreLogic
                             else
                             {
                                 Boolean isexist = false;
-                                string isschcgflag = tabale.Rows[0]["CIsDefault"].ToString();
-                                string scelflag = tabale.Rows[0]["CBilling"].ToString();
+                                string isschcgflag = savedfee.Rows[0]["CIsDefault"].ToString();
+                                string scelflag = savedfee.Rows[0]["CBilling"].ToString();
                                 if (feetype == Info.s_Pgtype)
                                 {
                                     if (isschcgflag == Info.n) isexist = true;
@@ -95,14 +95,14 @@ namespace StoreLogic
                                 }
                                 if (isexist && scelflag != Info.s_Biilinged)
                                 {
-                                    tabale.Rows[0]["CCarID"] = feename;
-                                    tabale.Rows[0]["CAccID"] = isdefauit;
-                                    tabale.Rows[0]["CCarIDFree"] = amttable.Rows[0]["CCarIDFree"];
-                                    tabale.Rows[0]["CCarPrice"] = amttable.Rows[0]["CCarPrice"];
-                                    tabale.Rows[0]["CTotalPrice"] = amttable.Rows[0]["CTotalPrice"];
-                                    tabale.Rows[0]["CFactAmt"] = amttable.Rows[0]["CFactAmt"];
-                                    tabale.Rows[0]["CRealAmt"] = amttable.Rows[0]["CFactAmt"];
-                                    SaveFeeData(tabale);
+                                    savedfee.Rows[0]["CCarID"] = feename;
+                                    savedfee.Rows[0]["CAccID"] = isdefault;
+                                    savedfee.Rows[0]["CCarIDFree"] = amttable.Rows[0]["CCarIDFree"];
+                                    savedfee.Rows[0]["CCarPrice"] = amttable.Rows[0]["CCarPrice"];
+                                    savedfee.Rows[0]["CTotalPrice"] = amttable.Rows[0]["CTotalPrice"];
+                                    savedfee.Rows[0]["CFactAmt"] = amttable.Rows[0]["CFactAmt"];
+                                    savedfee.Rows[0]["CRealAmt"] = amttable.Rows[0]["CFactAmt"];
+                                    SaveFeeData(savedfee);
                                 }
                             }
                         }

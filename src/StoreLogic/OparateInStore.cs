@@ -128,17 +128,17 @@ namespace StoreLogic
         public int Approve(long arg_ID,string arg_approve)
         {
           
-            string vdept=BaseOp.Username;
+            string vapproveby=BaseOp.Username;
             if (arg_approve == "X")
             {
-                vdept = "";
+                vapproveby = "";
             }
             StringBuilder strSql = new StringBuilder("UPDATE StoreIn SET Approve='");
             strSql.Append(SqlText(arg_approve));
 
             strSql.Append("',Res=1");
             strSql.Append(",Approveby='");
-            strSql.Append(SqlText(vdept));
+            strSql.Append(SqlText(vapproveby));
             strSql.Append("' WHERE Storeid=");
             strSql.Append(arg_ID);
 
@@ -737,19 +737,19 @@ namespace StoreLogic
         public int SaveData(System.Data.DataSet Arg_Set)
         {
             int result = 0;
-            System.Text.StringBuilder SBTT = new System.Text.StringBuilder();
-            SBTT.Append(BaseOp.ReturnSaveSql(Arg_Set.Tables[0], "storein", "storeid"));
-            string ssShowUi = BaseOp.ReturnSaveSql(Arg_Set.Tables[1], "storeprogram_changelog", "storeprogram_changelogid");
-            SBTT.Append(ssShowUi);
-            SBTT.Append(BaseOp.ReturnSaveSql(Arg_Set.Tables[2], "Fee_D", "Fee_Dadd_id"));
-            SBTT.Append(BaseOp.ReturnSaveSql(Arg_Set.Tables[3], "Fee_D", "Fee_Dadd_id"));
-            if (SBTT.Length > 0)
+            System.Text.StringBuilder strSql = new System.Text.StringBuilder();
+            strSql.Append(BaseOp.ReturnSaveSql(Arg_Set.Tables[0], "storein", "storeid"));
+            string detailsql = BaseOp.ReturnSaveSql(Arg_Set.Tables[1], "storeprogram_changelog", "storeprogram_changelogid");
+            strSql.Append(detailsql);
+            strSql.Append(BaseOp.ReturnSaveSql(Arg_Set.Tables[2], "Fee_D", "Fee_Dadd_id"));
+            strSql.Append(BaseOp.ReturnSaveSql(Arg_Set.Tables[3], "Fee_D", "Fee_Dadd_id"));
+            if (strSql.Length > 0)
             {
-                result = BaseOp.ExcSql(SBTT.ToString());
+                result = BaseOp.ExcSql(strSql.ToString());
                 if (result > 0)
                 {
                     Arg_Set.AcceptChanges();
-                    if (ssShowUi.Length > 0)
+                    if (detailsql.Length > 0)
                     {
                         CallCommonService CommonSvr = new CallCommonService();
 
@@ -767,13 +767,13 @@ namespace StoreLogic
         public int SaveSendData(System.Data.DataSet Arg_Set)
         {
             int result = 0;
-            System.Text.StringBuilder SBTT = new System.Text.StringBuilder();
-            SBTT.Append(BaseOp.ReturnSaveSql(Arg_Set.Tables[0], "storein", "storeid"));
-            SBTT.Append(BaseOp.ReturnSaveSql(Arg_Set.Tables[1], "storeprogram_changelog", "storeprogram_changelogid"));
+            System.Text.StringBuilder strSql = new System.Text.StringBuilder();
+            strSql.Append(BaseOp.ReturnSaveSql(Arg_Set.Tables[0], "storein", "storeid"));
+            strSql.Append(BaseOp.ReturnSaveSql(Arg_Set.Tables[1], "storeprogram_changelog", "storeprogram_changelogid"));
 
-            if (SBTT.Length > 0)
+            if (strSql.Length > 0)
             {
-                result = BaseOp.ExcSql(SBTT.ToString());
+                result = BaseOp.ExcSql(strSql.ToString());
                 if (result > 0)
                 {
                     Arg_Set.AcceptChanges();
@@ -792,12 +792,12 @@ namespace StoreLogic
         public int SaveImportData(System.Data.DataSet Arg_Set)
         {
             int result = 0;
-            System.Text.StringBuilder SBTT = new System.Text.StringBuilder();
-            SBTT.Append(BaseOp.ReturnSaveSql(Arg_Set.Tables[0], "storein", "storeid"));
-            SBTT.Append(BaseOp.ReturnSaveSql(Arg_Set.Tables[1], "storeprogram_changelog", "storeprogram_changelogid"));
-            if (SBTT.Length > 0)
+            System.Text.StringBuilder strSql = new System.Text.StringBuilder();
+            strSql.Append(BaseOp.ReturnSaveSql(Arg_Set.Tables[0], "storein", "storeid"));
+            strSql.Append(BaseOp.ReturnSaveSql(Arg_Set.Tables[1], "storeprogram_changelog", "storeprogram_changelogid"));
+            if (strSql.Length > 0)
             {
-                result = BaseOp.ExcSql(SBTT.ToString());
+                result = BaseOp.ExcSql(strSql.ToString());
                 if (result > 0)
                 {
                     Arg_Set.AcceptChanges();
@@ -843,14 +843,14 @@ namespace StoreLogic
 
         public int AddInPd(DataTable Arg_Table, DataRow Arg_Currentrow, int Arg_index, DataRow[] Arg_SelectRow)
         {
-            int F = 0;
+            int count = 0;
             DataRow ipRow = null;
             long vid = 0;
 
             foreach (DataRow SRow in Arg_SelectRow)
             {
 
-                if (F == 0)
+                if (count == 0)
                 {
                     this.SetItem(SRow, Arg_Currentrow);
                 }
@@ -866,11 +866,11 @@ namespace StoreLogic
                     ipRow["p6"] = 0;
                     ipRow["Res"] = 0;
                     this.SetItem(SRow, ipRow);
-                    Arg_Table.Rows.InsertAt(ipRow, Arg_index + F);
+                    Arg_Table.Rows.InsertAt(ipRow, Arg_index + count);
                 }
-                F++;
+                count++;
             }
-            return F;
+            return count;
         }
 
 

@@ -711,41 +711,41 @@ namespace StoreLogic
         /// <returns></returns>
         public DataTable SelectPd(string arg_whsname, string arg_pdtype, string Arg_pdno, long arg_csid)
         {
-            string arg_stockflag = BaseOp.GetSysparaValue("487E99CAEE0F49E39C1E1B45A86C424F");
+            string stockflag = BaseOp.GetSysparaValue("487E99CAEE0F49E39C1E1B45A86C424F");
             DataTable tempt = null;
-            StringBuilder builser = new StringBuilder();
-            builser.Append(" select STORE_ID, BILLNO, BILLDATE, WHS_ID, expecdate, DELIVERYADDR,  finaldate, stype,  inType, closed ,cs_id ,ORDERNO,SUBNO,CARRIER_ID,CARRIER,CONTAINERNO ,SWITCHID, weight, QTY_PIECE , package ,sourceno  ,mblno ,carriageno ,remark,approve,dayagefee ,operatortype from T_OM_STORE where 1=1 ");
-            if (arg_stockflag == "Y")
+            StringBuilder sql = new StringBuilder();
+            sql.Append(" select STORE_ID, BILLNO, BILLDATE, WHS_ID, expecdate, DELIVERYADDR,  finaldate, stype,  inType, closed ,cs_id ,ORDERNO,SUBNO,CARRIER_ID,CARRIER,CONTAINERNO ,SWITCHID, weight, QTY_PIECE , package ,sourceno  ,mblno ,carriageno ,remark,approve,dayagefee ,operatortype from T_OM_STORE where 1=1 ");
+            if (stockflag == "Y")
             {
-                builser.Append(" and CS_ID=");
-                builser.Append(arg_csid);
+                sql.Append(" and CS_ID=");
+                sql.Append(arg_csid);
             }
-            builser.Append("   and WHS_ID=(select WHS_ID from t_bi_whs where WHSNAME='");
-            builser.Append((arg_whsname ?? "").Replace("'", "''"));
-            builser.Append("') and orgid=");
-            builser.Append(BaseOp.Orgid);
+            sql.Append("   and WHS_ID=(select WHS_ID from t_bi_whs where WHSNAME='");
+            sql.Append((arg_whsname ?? "").Replace("'", "''"));
+            sql.Append("') and orgid=");
+            sql.Append(BaseOp.Orgid);
             switch (arg_pdtype)
             {
                 case "billno":
-                    builser.Append(" and billno like '%");
-                    builser.Append((Arg_pdno ?? "").Replace("'", "''"));
-                    builser.Append("%'");
+                    sql.Append(" and billno like '%");
+                    sql.Append((Arg_pdno ?? "").Replace("'", "''"));
+                    sql.Append("%'");
                     break;
                 case "orderno":
-                    builser.Append(" And orderno like '%");
-                    builser.Append((Arg_pdno ?? "").Replace("'", "''"));
-                    builser.Append("%'");
+                    sql.Append(" And orderno like '%");
+                    sql.Append((Arg_pdno ?? "").Replace("'", "''"));
+                    sql.Append("%'");
                     break;
                 case "itemno":
-                    builser.Append(" And store_id in(select store_id from T_Om_StoreDetail where itemno like '%");
-                    builser.Append((Arg_pdno ?? "").Replace("'", "''"));
-                    builser.Append("%')");
+                    sql.Append(" And store_id in(select store_id from T_Om_StoreDetail where itemno like '%");
+                    sql.Append((Arg_pdno ?? "").Replace("'", "''"));
+                    sql.Append("%')");
                     break;
             }
 
-            builser.Append(" order by store_id");
+            sql.Append(" order by store_id");
 
-            tempt = BaseOp.ReturnDataTable(builser.ToString());
+            tempt = BaseOp.ReturnDataTable(sql.ToString());
             tempt.Columns.Add("ADDWHFEE", Type.GetType("System.Decimal"));
             tempt.Columns.Add("ISEXIST", Type.GetType("System.Decimal"));
             tempt.Columns.Add("CHOOSE", Type.GetType("System.Decimal"));
@@ -817,9 +817,9 @@ namespace StoreLogic
         /// <param name="Arg_ToRow"></param>
         public void SetItem(DataRow Arg_FromRow, DataRow Arg_ToRow)
         {
-            decimal arg_weight = Arg_FromRow["BOARDQTY"] == System.DBNull.Value ? 0 : Convert.ToDecimal(Arg_FromRow["BOARDQTY"]);
-            decimal arg_qty = Arg_FromRow["TRAYQTY"] == System.DBNull.Value ? 0 : Convert.ToDecimal(Arg_FromRow["TRAYQTY"]);
-            decimal arg_package = Arg_FromRow["ADDWHFEE"] == System.DBNull.Value ? 0 : Convert.ToDecimal(Arg_FromRow["ADDWHFEE"]);
+            decimal boardqty = Arg_FromRow["BOARDQTY"] == System.DBNull.Value ? 0 : Convert.ToDecimal(Arg_FromRow["BOARDQTY"]);
+            decimal trayqty = Arg_FromRow["TRAYQTY"] == System.DBNull.Value ? 0 : Convert.ToDecimal(Arg_FromRow["TRAYQTY"]);
+            decimal addwhfee = Arg_FromRow["ADDWHFEE"] == System.DBNull.Value ? 0 : Convert.ToDecimal(Arg_FromRow["ADDWHFEE"]);
             Arg_ToRow["CS_ID"] = Arg_FromRow["CS_ID"];
             Arg_ToRow["ITEMNO"] = Arg_FromRow["ITEMNO"];
             Arg_ToRow["SC_ID"] = Arg_FromRow["SC_ID"];
@@ -828,11 +828,11 @@ namespace StoreLogic
             Arg_ToRow["SUBNO"] = Arg_FromRow["SUBNO"];
             Arg_ToRow["CARRIAGENO"] = Arg_FromRow["CARRIAGENO"];
             Arg_ToRow["GROSSWEIGHT"] = Arg_FromRow["GROSSWEIGHT"];
-            Arg_ToRow["ADDWHFEE"] = arg_package.ToString("F0");
+            Arg_ToRow["ADDWHFEE"] = addwhfee.ToString("F0");
             Arg_ToRow["GVOLUME"] = Arg_FromRow["GVOLUME"];
-            Arg_ToRow["BOARDQTY"] = arg_weight.ToString("F" + PubVar.VarDecimals);
+            Arg_ToRow["BOARDQTY"] = boardqty.ToString("F" + PubVar.VarDecimals);
             Arg_ToRow["XUNIT"] = Arg_FromRow["XUNIT"];
-            Arg_ToRow["TRAYQTY"] = arg_qty.ToString("F0");
+            Arg_ToRow["TRAYQTY"] = trayqty.ToString("F0");
             Arg_ToRow["SEALNO"] = Arg_FromRow["SEALNO"];
             Arg_ToRow["CLIENTID"] = "0";
             Arg_ToRow["MARKNO"] = Arg_FromRow["MARKNO"];
@@ -880,12 +880,12 @@ namespace StoreLogic
         {
             int count = 0;
             DataRow temprow = null;
-            DataRow[] arg_selectrow = null;
+            DataRow[] existrows = null;
             long releid = 0;
             foreach (DataRow row in Arg_SelectRow)
             {
-                arg_selectrow = Arg_Table.Select("itemno='" + row["ITEMNO"].ToString() + "'");
-                if (arg_selectrow.Length > 0)
+                existrows = Arg_Table.Select("itemno='" + row["ITEMNO"].ToString() + "'");
+                if (existrows.Length > 0)
                 {
                     Arg_Currentrow["ORDERNO"] = "";
                 }
@@ -919,11 +919,11 @@ namespace StoreLogic
         {
             int count = 0;
             DataRow temprow = null;
-            DataRow[] arg_selectrow = null;
+            DataRow[] existrows = null;
             long releid = 0;
             foreach (DataRow row in Arg_SelectRow)
             {
-                arg_selectrow = Arg_Table.Select("itemno='" + row["ITEMNO"].ToString() + "'");
+                existrows = Arg_Table.Select("itemno='" + row["ITEMNO"].ToString() + "'");
                 releid = BaseOp.GetTableId("T_Om_StoreDetail");
                 temprow = Arg_Table.NewRow();
                 temprow["STORE_ID"] = Arg_Storeid;
@@ -1138,26 +1138,26 @@ namespace StoreLogic
         /// <param name="arg_row"></param>
         public void StorageQty(DataRow arg_row)
         {
-            DataTable ds = null;
-            string arg_itemno = arg_row["ITEMNO"].ToString();
-            string arg_value = " select boardqty,traceqty,p_qty,f_qty,b_qty,TRAYQTY,CS_ID from t_se_storedetail where itemno=" + arg_itemno;
-            ds = BaseOp.ReturnDataTable(arg_value);
-            ds.Columns.Add("ADDWHFEE", Type.GetType("System.Decimal"));
-            ds.Columns.Add("ISEXIST", Type.GetType("System.Decimal"));
-            ds.Columns.Add("CHOOSE", Type.GetType("System.Decimal"));
-            if (ds.Rows.Count > 0)
+            DataTable dt = null;
+            string itemno = arg_row["ITEMNO"].ToString();
+            string sql = " select boardqty,traceqty,p_qty,f_qty,b_qty,TRAYQTY,CS_ID from t_se_storedetail where itemno=" + itemno;
+            dt = BaseOp.ReturnDataTable(sql);
+            dt.Columns.Add("ADDWHFEE", Type.GetType("System.Decimal"));
+            dt.Columns.Add("ISEXIST", Type.GetType("System.Decimal"));
+            dt.Columns.Add("CHOOSE", Type.GetType("System.Decimal"));
+            if (dt.Rows.Count > 0)
             {
-                decimal qty = ds.Rows[0]["BOARDQTY"] == System.DBNull.Value ? 0 : Convert.ToDecimal(ds.Rows[0]["BOARDQTY"]);
-                decimal qty1 = ds.Rows[0]["TRAYQTY"] == System.DBNull.Value ? 0 : Convert.ToDecimal(ds.Rows[0]["TRAYQTY"]);
-                decimal boardqty = ds.Rows[0]["ADDWHFEE"] == System.DBNull.Value ? 0 : Convert.ToDecimal(ds.Rows[0]["ADDWHFEE"]);
-                decimal tempt = ds.Rows[0]["ISEXIST"] == System.DBNull.Value ? 0 : Convert.ToDecimal(ds.Rows[0]["ISEXIST"]);
-                decimal tempt1 = ds.Rows[0]["CHOOSE"] == System.DBNull.Value ? 0 : Convert.ToDecimal(ds.Rows[0]["CHOOSE"]);
-                arg_row["CS_ID"] = ds.Rows[0]["CS_ID"];
-                arg_row["ADDWHFEE"] = boardqty.ToString("F" + PubVar.VarDecimals);
-                arg_row["BOARDQTY"] = qty.ToString("F" + PubVar.VarDecimals);
-                arg_row["TRAYQTY"] = qty1.ToString("F" + PubVar.VarDecimals);
-                arg_row["ISEXIST"] = tempt.ToString(PubString.decimalFormat);
-                arg_row["CHOOSE"] = tempt1.ToString(PubString.decimalFormat);
+                decimal boardqty = dt.Rows[0]["BOARDQTY"] == System.DBNull.Value ? 0 : Convert.ToDecimal(dt.Rows[0]["BOARDQTY"]);
+                decimal trayqty = dt.Rows[0]["TRAYQTY"] == System.DBNull.Value ? 0 : Convert.ToDecimal(dt.Rows[0]["TRAYQTY"]);
+                decimal addwhfee = dt.Rows[0]["ADDWHFEE"] == System.DBNull.Value ? 0 : Convert.ToDecimal(dt.Rows[0]["ADDWHFEE"]);
+                decimal isexist = dt.Rows[0]["ISEXIST"] == System.DBNull.Value ? 0 : Convert.ToDecimal(dt.Rows[0]["ISEXIST"]);
+                decimal choose = dt.Rows[0]["CHOOSE"] == System.DBNull.Value ? 0 : Convert.ToDecimal(dt.Rows[0]["CHOOSE"]);
+                arg_row["CS_ID"] = dt.Rows[0]["CS_ID"];
+                arg_row["ADDWHFEE"] = addwhfee.ToString("F" + PubVar.VarDecimals);
+                arg_row["BOARDQTY"] = boardqty.ToString("F" + PubVar.VarDecimals);
+                arg_row["TRAYQTY"] = trayqty.ToString("F" + PubVar.VarDecimals);
+                arg_row["ISEXIST"] = isexist.ToString(PubString.decimalFormat);
+                arg_row["CHOOSE"] = choose.ToString(PubString.decimalFormat);
             }
             else
             {

@@ -168,7 +168,7 @@ namespace StoreLogic
         public int SaveData(DataSet Arg_Set)
         {
             StringBuilder sb = new StringBuilder();
-            int num = 0;
+            int result = 0;
 
             sb.Append(BaseOp.ReturnSaveSql(Arg_Set.Tables[0], "TD_WAREHOUSE_MOVEM", "WHSMove_Mid"));
             sb.Append(BaseOp.ReturnSaveSql(Arg_Set.Tables[1], "TD_WAREHOUSE_MOVEB", "WHSMOVE_BID"));
@@ -177,8 +177,8 @@ namespace StoreLogic
             {
                 try
                 {
-                    num = BaseOp.ExcSql(sb.ToString());
-                    if (num > 0)
+                    result = BaseOp.ExcSql(sb.ToString());
+                    if (result > 0)
                     {
                         Arg_Set.AcceptChanges();
                         BaseOp.OpenSaved();
@@ -187,11 +187,11 @@ namespace StoreLogic
 
                 catch (Exception)
                 {
-                    num = -1;
+                    result = -1;
                 }
 
             }
-            return num;
+            return result;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -217,7 +217,7 @@ namespace StoreLogic
 
         public int AddOutPd(String arg_whsmove_Mid,DataTable Arg_Table,DataRow[] Arg_SelectRow)
         {
-            int num = 0;
+            int count = 0;
             DataRow NewRow = null;
             DataRow[] tr = null;
             long keyid=0;
@@ -234,12 +234,12 @@ namespace StoreLogic
                     NewRow["WHSMOVE_BID"] = keyid;
                     SetOutPdItem(dr, NewRow);
                     Arg_Table.Rows.Add(NewRow);
-                    num++;
+                    count++;
                 }
 
 
             }
-            return num;
+            return count;
         }
 
 
@@ -346,7 +346,7 @@ Select * from td_warehouse_MOVEB where flag_delete=0 and   WHSMove_Mid='{0}'
              sql = string.Format(sql, Billid);
 
           StringBuilder sb = new StringBuilder();
-          int num = 0;
+          int result = 0;
 
 
         
@@ -363,8 +363,8 @@ Select * from td_warehouse_MOVEB where flag_delete=0 and   WHSMove_Mid='{0}'
           {
               try
               {
-                  num = BaseOp.ExcSql(sb.ToString());
-                  if (num > 0)
+                  result = BaseOp.ExcSql(sb.ToString());
+                  if (result > 0)
                   {
                       dt.AcceptChanges();
                       dtb.AcceptChanges();
@@ -375,11 +375,11 @@ Select * from td_warehouse_MOVEB where flag_delete=0 and   WHSMove_Mid='{0}'
               catch (Exception exp)
               {
                   BaseOp.Msg(exp.Message);
-                  num = -1;
+                  result = -1;
               }
 
           }
-          return num;
+          return result;
 
      
         }

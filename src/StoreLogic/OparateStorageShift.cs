@@ -210,12 +210,12 @@ namespace StoreLogic
         {
             int nret = 0;
             DataRow f_Row = null;
-            DataRow[] f_Row1 = null;
+            DataRow[] f_ExistRows = null;
             long f_Mid = 0;
             foreach (DataRow thisRow in Arg_SelectRow)
             {
-                f_Row1 = Arg_Table.Select("Prodid = " + thisRow["Prodid"].ToString() + "");
-                if(f_Row1.Length ==0)
+                f_ExistRows = Arg_Table.Select("Prodid = " + thisRow["Prodid"].ToString() + "");
+                if(f_ExistRows.Length ==0)
                 {
                    f_Mid = BaseClient.BaseOp.GetTableId("whsShift_I");
                    f_Row = Arg_Table.NewRow();

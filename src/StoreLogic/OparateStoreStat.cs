@@ -299,11 +299,11 @@ namespace StoreLogic
         /// 计算库存日数
         /// </summary>
 
-        public void ComputeDaystorageFee(string arc_csno, string arg_bgdate, string arg_eddate)
+        public void ComputeDaystorageFee(string arg_csno, string arg_bgdate, string arg_eddate)
         {
             //调用存储过程计算合同库存日数
             //传入参数：客户编码、开始统计日期、结束统计日期
-            string ExcStr = "exec Sd_Serv_Org_Fee_hp '" + EscapeSql(arc_csno) + "' ,'" + EscapeSql(arg_bgdate) + "' ,'"
+            string ExcStr = "exec Sd_Serv_Org_Fee_hp '" + EscapeSql(arg_csno) + "' ,'" + EscapeSql(arg_bgdate) + "' ,'"
                 + EscapeSql(arg_eddate) + "',1,'" + BaseOp.Orgid.ToString() + "','" + EscapeSql(BaseOp.Username)
                 + "',1,'" + BaseOp.Userid.ToString() + "'";
             BaseOp.ExcStr(ExcStr);
