@@ -1035,7 +1035,7 @@ namespace StoreLogic
         }
 
         /// <summary>
-        /// 审核成功后，更新分配单，然后更新拣货单（item23451）
+        /// 审核成功后，更新分配单，然后更新拣货单
         /// </summary>
         /// <param name="arg_trackid"></param>
         public void UpdateAlOutPd(string arg_trackid)
@@ -1049,7 +1049,7 @@ namespace StoreLogic
         }
 
         /// <summary>
-        /// 产生入库单的时候更新入库单主表中的indate字段(item)
+        /// 产生入库单的时候更新入库单主表中的indate字段
         /// </summary>
         /// <param name="arg_storeid"></param>
         /// <param name="arg_indate"></param>
